@@ -1,9 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Media;
 
-using MoonGate.system.IOManager;
 
 using Moongate.game.objects;
 using MoonGate.game.objects;

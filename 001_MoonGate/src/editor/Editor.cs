@@ -4,11 +4,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MoonGate.game.objects;
 using MoonGate.system;
-using MoonGate.system.interop;
 using MoonGate.system.resources;
 using MoonGate.system.Utils;
 using System.Collections.Generic;
-using MoonGate.system.GUI;
 using Moongate.editor;
 using System.Windows.Forms;
 using Moongate.game.maps;
@@ -17,19 +15,6 @@ using MoonGate.components;
 
 namespace MoonGate.editor
 {
-    /// <summary>
-    /// Values are set by the editor form through its change-mode callback; only EVIRO_PLACEMENT has
-    /// special handling in Update and Draw here.
-    /// </summary>
-    public enum EditorMode
-    {
-
-
-        TEXTURE_PAINT,
-        TERRAIN_ELEVATE,
-        EVIRO_PLACEMENT,
-        ENVIRO_REMOVE
-    };
     /**
      * Used to edit terrain and enviroobjects
      */

@@ -131,7 +131,7 @@ namespace MoonGate.editor
                     prevMouseState.LeftButton == ButtonState.Released && !String.IsNullOrEmpty(unitGID))
                 {
                     var mousePosition = new Vector2(currentMouseState.X, currentMouseState.Y);
-                    Vector3 nearSource = MathUtils.CalculateCursorRay(
+                    Ray nearSource = MathUtils.CalculateCursorRay(
                         graphics.GraphicsDevice, camcom.getProjection, camcom.getView,
                         mousePosition);
                     // The cursor ray is cast onto the terrain, and only X and Z of the hit are

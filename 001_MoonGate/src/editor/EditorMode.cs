@@ -3,7 +3,9 @@ namespace MoonGate.editor
     public enum EditorMode{
 
         TEXTURE_PAINT,
+        TERRAIN_ELEVATE,
         EVIRO_PLACEMENT,
+        ENVIRO_REMOVE,
         UNIT_PLACEMENT
 
     }

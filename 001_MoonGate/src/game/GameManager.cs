@@ -49,7 +49,6 @@ namespace Moongate.game
         private GameGui gui;
         private GameInputHandler gih;
 
-        private ManagedThread mthread;
 
         public void Initialize(string levelName)
         {

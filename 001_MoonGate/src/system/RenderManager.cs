@@ -17,10 +17,9 @@ using MoonGate.components;
 using Moongate.game.objects;
 using Moongate.game.objects.bullets;
 using MoonGate.game.objects;
-using Utils;
+using MoonGate.system.Utils;
 using MoonGate.system.resources;
 using Moongate.game.maps;
-using Microsoft.Xna.Framework.Graphics.PackedVector;
 
 namespace MoonGate.system
 {

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Moongate.game.objects;
 using Moongate.game.players;
 using MoonGate.system.resources;
-using Moongate.system.resources.Model;
 
 namespace MoonGate.game.animations
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
-using MoonGate.system.IOManager;
 using Moongate.game.objects.bullets;
 using MoonGate.system;
 using Moongate.game.objects;
@@ -23,7 +22,7 @@ namespace Moongate.game.maps
 
         public List<MapPlayer> players;
         public List<MapPlayerObject> objects; //Player units, all human player units are selectable by editor       
-        public List<SerialEnviro> props;//Map non-player static objects, rocks, trees etc.
+        public List<IOManager.SerialEnviro> props;//Map non-player static objects, rocks, trees etc.
 
         public MapDefinition()
         { }

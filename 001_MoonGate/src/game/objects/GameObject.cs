@@ -5,7 +5,6 @@ using MoonGate.game.objects;
 using MoonGate.game.animations;
 using MoonGate.components;
 using Moongate.game.objects.bullets;
-using MoonGate.game.bullets;
 using Moongate.game.players;
 
 namespace Moongate.game.objects

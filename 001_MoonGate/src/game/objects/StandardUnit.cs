@@ -8,7 +8,6 @@ using MoonGate.system;
 using MoonGate.system.resources;
 using MoonGate.system.Utils;
 using Moongate.game.objects.bullets;
-using MoonGate.system.SmoothNormals;
 using Moongate.game.players;
 namespace Moongate.game.objects
 {

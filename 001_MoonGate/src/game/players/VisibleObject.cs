@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using MoonGate.game.objects;
 using MoonGate;
-using MoonGate.game.objects.units;
 using MoonGate.system;
 
 namespace Moongate.game.players

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Valvonia.Bones;
 using Microsoft.Xna.Framework;
 using Moongate.game.objects;
 using Moongate.game.players;

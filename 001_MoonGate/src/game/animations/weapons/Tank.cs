@@ -4,7 +4,6 @@ using MoonGate.system.Utils;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;
 using Moongate.game.objects.bullets;
-using MoonGate.system.animation;
 
 namespace MoonGate.game.animations.weapons
 {

@@ -1,7 +1,6 @@
 using BoxCollider;
 using Microsoft.Xna.Framework;
 using MoonGate.game.animations;
-using MoonGate.game.bullets;
 using MoonGate.system;
 using MoonGate.system.Utils;
 using System;
