@@ -136,6 +136,13 @@ namespace MoonGate.editor
                     _camcom.getView, position));
 
         }
+        public static void TerrainMorph(Vector2 position, byte morphMode)
+        {
+            if (form.FormActivated)
+                return;
+            _dynter.TerrainMorph(0, morphMode, MathUtils.CalculateCursorRay(_graphics.GraphicsDevice,
+                _camcom.getProjection, _camcom.getView, position));
+        }
         private static void ChangeModeCallbackFn(EditorMode newMode)
         {
             Editor.mode = newMode;

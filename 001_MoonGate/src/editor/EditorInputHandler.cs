@@ -98,6 +98,14 @@ namespace MoonGate.editor
                     Console.WriteLine("public void TerrainPaint( ... ) : {0}", time.Elapsed);
                 }
             }
+            else if (mode == EditorMode.TERRAIN_ELEVATE)
+            {
+                // Left raises the ground under the cursor and right lowers it, on every frame held.
+                if (currentMouseState.LeftButton == ButtonState.Pressed)
+                    Editor.TerrainMorph(new Vector2(currentMouseState.X, currentMouseState.Y), 0);
+                else if (currentMouseState.RightButton == ButtonState.Pressed)
+                    Editor.TerrainMorph(new Vector2(currentMouseState.X, currentMouseState.Y), 1);
+            }
             else if (mode == EditorMode.EVIRO_PLACEMENT)
             {
                 // The branches are exclusive. With no object held, a click removes nearby scenery,
