@@ -1272,6 +1272,14 @@ namespace MoonGate.components
             shader.Begin(SaveStateMode.SaveState);
             TraverseTree(0);
             shader.End();
+
+            Vector3 eye = camcom.getCameraPosition;
+            if (Settings.renderElev && ExistsTerrain((int)eye.X, (int)eye.Z))
+            {
+                spriteBatch.Begin();
+                spriteBatch.DrawString(font, "Elevation: " + GetHeightAt(new Vector2(eye.X, eye.Z)), new Vector2(10, 40), Color.White);
+                spriteBatch.End();
+            }
         }
 
         // Drawing the terrain from the quad-tree

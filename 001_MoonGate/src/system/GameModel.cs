@@ -112,6 +112,7 @@ namespace MoonGate.system
             graphics.GraphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
             graphics.GraphicsDevice.RenderState.DepthBufferEnable = true;
             graphics.GraphicsDevice.RenderState.AlphaBlendEnable = false;
+            if (Settings.renderBounding) BoundingSphereRenderer.Render(new BoundingSphere(world.Translation, Radius), camcom.getView, camcom.getProjection);
 
             foreach (ModelMesh mesh in model.Meshes)
             {
@@ -143,6 +144,7 @@ namespace MoonGate.system
             // Culling tests only the object's position point, not its extents.
             if (camcom.getBoundingFrustum.Contains(obj.Pos) != ContainmentType.Disjoint)
             {
+                if (Settings.renderBounding) BoundingSphereRenderer.Render(new BoundingSphere(obj.Pos, Radius), camcom.getView, camcom.getProjection);
                 graphics.GraphicsDevice.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
                 graphics.GraphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Moongate.game.animations;
 using Moongate.game.objects;
 using Moongate.game.players;
 using MoonGate.system.Utils;

@@ -1,0 +1,417 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using MoonGate.components;
+using MoonGate.game;
+using MoonGate.system;
+using MoonGate.system.audio;
+using MoonGate.system.resources;
+using Moongate.game.maps;
+using Moongate.game.objects;
+using Moongate.game.objects.bullets;
+using Moongate.game.players;
+using Xunit;
+using Point = System.Drawing.Point;
+using Rectangle = System.Drawing.Rectangle;
+
+namespace MoonGate.Tests
+{
+    /// <summary>
+    /// The jobs of the game's core (issue 4) on the started level `test`. Spots are picked on the
+    /// level's open ground: the human base is around (-100, 20), the AI's around (85, 20), a steep
+    /// hill stands at (-60, 8). Units a test builds it also destroys.
+    /// </summary>
+    [Collection("Game")]
+    public class CoreTests
+    {
+        static IRTSCamera Camera => (IRTSCamera)TestGame.Game.Services.GetService(typeof(IRTSCamera));
+        static IDynamicTerrain Terrain => (IDynamicTerrain)TestGame.Game.Services.GetService(typeof(IDynamicTerrain));
+        static HPlayer Human => (HPlayer)CMDGateway.players[CMDGateway.hpref];
+        static Player Ai => CMDGateway.players.First(p => !(p is HPlayer));
+        static int AiIndex => CMDGateway.players.IndexOf(Ai);
+
+        [Fact]
+        public void TheLevelLoadsBothPlayersUnitsAndTheProps()
+        {
+            ResetView();
+            var map = new MapDefinition();
+            IOManager.LoadFile(Settings.pathMap, ref map);
+            TestGame.Invoke(() =>
+            {
+                Assert.Equal(map.players.Count, CMDGateway.players.Count);
+                for (int i = 0; i < map.players.Count; i++)
+                {
+                    Assert.Equal(map.players[i].name, CMDGateway.players[i].Name);
+                    Assert.Equal(map.players[i].human, CMDGateway.players[i] is HPlayer);
+                    Assert.Equal(map.players[i].teamColor, CMDGateway.players[i].TeamColor);
+                }
+                AssertUnitsAsOnMap(map);
+                var props = Terrain.GetQTree().Where(n => n != null).SelectMany(n => n.envObjects).ToList();
+                Assert.Equal(map.props.Count, props.Count);
+                foreach (var prop in map.props)
+                    Assert.Contains(props, e => e.Gid == prop.gid && e.Pos == prop.position && RenderManager.models.ContainsKey(e.Gid));
+            });
+        }
+
+        [Fact]
+        public void AClickOrADragBoxSelectsAndThePanelShowsNamesAndHealth()
+        {
+            ResetView();
+            GameObject[] tanks = TestGame.Invoke(() => Human.Assets.Values.Where(a => a.Gid == "TANK").Take(2).ToArray());
+            Point a = OnScreen(tanks[0].Pos), b = OnScreen(tanks[1].Pos);
+            Assert.False(HasTan(TestGame.Screenshot(), 150, 480, 550, 600));
+
+            TestGame.Click(a.X, a.Y, 1);
+            Assert.Equal(new[] { tanks[0] }, TestGame.Invoke(() => Human.selectedUnits.ToArray()));
+            Assert.True(tanks[0].Selected);
+            Assert.True(HasTan(TestGame.Screenshot(), 255, 530, 420, 575));
+
+            var box = Rectangle.FromLTRB(Math.Min(a.X, b.X) - 20, Math.Min(a.Y, b.Y) - 20, Math.Max(a.X, b.X) + 20, Math.Max(a.Y, b.Y) + 20);
+            TestGame.Drag(box.Left, box.Top, box.Right, box.Bottom);
+            TestGame.Invoke(() =>
+            {
+                var inBox = Human.Assets.Values.Where(u => !(u is Building) && box.Contains(OnScreenNow(u.Pos))).ToList();
+                Assert.Contains(tanks[1], inBox);
+                Assert.Equal(inBox.OrderBy(u => u.Id), Human.selectedUnits.OrderBy(u => u.Id));
+                Assert.Equal(inBox.Count, Human.selectedUnitsIndex);
+                Assert.All(Human.Assets.Values, u => Assert.Equal(inBox.Contains(u), u.Selected));
+            });
+            Assert.True(HasTan(TestGame.Screenshot(), 245, 505, 420, 580));
+        }
+
+        [Fact]
+        public void ARightClickOnGroundMovesTheGroupRoundBlockedGroundAndShiftQueues()
+        {
+            ResetView();
+            Unit a = (Unit)Build(CMDGateway.hpref, "Tank", -85, -25), b = (Unit)Build(CMDGateway.hpref, "Tank", -69, -30);
+            Point sa = OnScreen(a.Pos), sb = OnScreen(b.Pos);
+            TestGame.Drag(Math.Min(sa.X, sb.X) - 20, Math.Min(sa.Y, sb.Y) - 20, Math.Max(sa.X, sb.X) + 20, Math.Max(sa.Y, sb.Y) + 20);
+            Assert.Equal(new GameObject[] { a, b }, TestGame.Invoke(() => Human.selectedUnits.OrderBy(u => u.Id).ToArray()));
+
+            // The straight way to the target crosses the hill's blocked cells.
+            Vector3 target = Ground(-30, 40);
+            Assert.Contains(Enumerable.Range(0, 50), i => !Walkable(Vector3.Lerp(a.Pos, target, i / 50f)));
+            Point st = OnScreen(target);
+            TestGame.Click(st.X, st.Y, 3);
+            Vector3 first = TestGame.Invoke(() => a.DestinationMarker), other = TestGame.Invoke(() => b.DestinationMarker);
+            Assert.Equal(MovingType.PathSmooth, TestGame.Invoke(() => a.GetMovingType()));
+            Assert.Equal(MovingType.PathSmooth, TestGame.Invoke(() => b.GetMovingType()));
+            // The group spreads out round the clicked point.
+            Assert.Equal(16, Math.Abs(first.X - other.X), 2);
+            Assert.Equal(first.Z, other.Z, 2);
+            Assert.True(Vector2.Distance(new Vector2(first.X, first.Z), new Vector2(target.X, target.Z)) < 14);
+
+            Point s2 = OnScreen(Ground(-60, 55));
+            WithLeftShift(() => TestGame.Click(s2.X, s2.Y, 3));
+            Assert.Equal(1, TestGame.Invoke(() => a.GetNumCommands()));
+            Assert.Equal(MovingType.PathSmooth, TestGame.Invoke(() => a.GetMovingType()));
+
+            float nearestToFirst = float.MaxValue;
+            TestGame.Until(() => TestGame.Invoke(() =>
+            {
+                foreach (Unit u in new[] { a, b })
+                    Assert.True(Walkable(u.Pos), "walked onto blocked ground at " + u.Pos);
+                nearestToFirst = Math.Min(nearestToFirst, Vector3.Distance(a.Pos, first));
+                return a.GetNumCommands() == 0 && a.GetMovingType() == MovingType.None
+                    && b.GetNumCommands() == 0 && b.GetMovingType() == MovingType.None;
+            }), 120);
+            Assert.True(nearestToFirst < 20);
+            Vector3 second = TestGame.Invoke(() => a.DestinationMarker);
+            Assert.True(Vector3.Distance(a.Pos, second) < 20);
+            Assert.True(Vector2.Distance(new Vector2(second.X, second.Z), new Vector2(-60, 55)) < 14);
+            Kill(a);
+            Kill(b);
+        }
+
+        [Fact]
+        public void ARightClickOnASeenEnemyAttacksItUntilItIsRemovedWithAnExplosion()
+        {
+            ResetView();
+            GameObject tank = Build(CMDGateway.hpref, "Tank", -85, 58);
+            GameObject factory = Build(AiIndex, "Factory", -45, 58);
+            Vector3 start = tank.Pos, spot = factory.Pos;
+            TestGame.Frames(2);
+            Assert.Contains(TestGame.Invoke(() => Human.objectsOfInterest.ToArray()), v => v.assetKey == factory.Id);
+            // Seen, but out of every weapon's reach: nobody fires at it unordered.
+            Thread.Sleep(1500);
+            Assert.Equal(1f, TestGame.Invoke(() => factory.Health));
+
+            Point st = OnScreen(tank.Pos), sf = OnScreen(factory.Pos);
+            TestGame.Click(st.X, st.Y, 1);
+            Assert.Equal(new[] { tank }, TestGame.Invoke(() => Human.selectedUnits.ToArray()));
+            TestGame.Click(sf.X, sf.Y, 3);
+            TestGame.Until(() => TestGame.Invoke(() => !Ai.Assets.ContainsKey(factory.Id)), 60);
+
+            Assert.True(Vector3.Distance(tank.Pos, start) > 1, "the tank closed in");
+            Assert.True(factory.Health <= 0);
+            Assert.True(TestGame.Invoke(() => Explosions().Any(t => t.pos == spot)));
+            Kill(tank);
+        }
+
+        [Fact]
+        public void SightDecidesWhatEachSideSeesAndTheAiAttacksWhatItSees()
+        {
+            ResetView();
+            TestGame.Invoke(() =>
+            {
+                Assert.DoesNotContain(Ai.objectsOfInterest, v => v.player == CMDGateway.hpref);
+                Assert.DoesNotContain(Human.objectsOfInterest, v => v.player == AiIndex);
+            });
+
+            GameObject outpost = Build(CMDGateway.hpref, "Factory", 42, 18);
+            TestGame.Frames(2);
+            TestGame.Invoke(() =>
+            {
+                Assert.Contains(Ai.objectsOfInterest, v => v.player == CMDGateway.hpref && v.assetKey == outpost.Id);
+                // The outpost sees the AI turret next to it, not the AI factory further on.
+                int turret = Ai.Assets.Values.Single(u => u.Gid == "TURRET").Id, factory = Ai.Assets.Values.Single(u => u.Gid == "FACTORY").Id;
+                Assert.Contains(Human.objectsOfInterest, v => v.assetKey == turret);
+                Assert.DoesNotContain(Human.objectsOfInterest, v => v.assetKey == factory);
+            });
+
+            TestGame.Until(() => TestGame.Invoke(() => outpost.Health < 1), 30);
+            TestGame.Until(() => TestGame.Invoke(() => !Human.Assets.ContainsKey(outpost.Id)), 60);
+        }
+
+        [Fact]
+        public void TheMiniMapMarksOwnUnitsSeenEnemiesAndTheCameraAndAClickMovesIt()
+        {
+            ResetView();
+            GameObject enemy = Build(AiIndex, "Factory", -45, 58);
+            TestGame.Frames(2);
+            Bitmap shot = TestGame.Screenshot();
+            float ratio = TestGame.Invoke(() => Terrain.getTerrainSize().X / 150f * 2f);
+            int h = Settings.screenHeight;
+            Func<Vector3, Point> mark = p => new Point((int)(73 + p.X / ratio) + 2, (int)(h - 77 + p.Z / ratio) + 2);
+
+            Assert.Equal(Rgb(System.Drawing.Color.Red), Rgb(shot.GetPixel(mark(enemy.Pos).X, mark(enemy.Pos).Y)));
+            GameObject unseen = TestGame.Invoke(() => Ai.Assets.Values.First(u => u.Gid == "TANK"));
+            Assert.NotEqual(Rgb(System.Drawing.Color.Red), Rgb(shot.GetPixel(mark(unseen.Pos).X, mark(unseen.Pos).Y)));
+            foreach (GameObject own in TestGame.Invoke(() => Human.Assets.Values.ToArray()))
+            {
+                Point p = new Point((int)(75 + own.Pos.X / ratio) + 2, (int)(h - 75 + own.Pos.Z / ratio) + 2);
+                if (Math.Abs(p.X - mark(enemy.Pos).X) > 5 || Math.Abs(p.Y - mark(enemy.Pos).Y) > 5)
+                    Assert.Equal(Rgb(System.Drawing.Color.WhiteSmoke), Rgb(shot.GetPixel(p.X, p.Y)));
+            }
+            // The camera's mark halves the radar under it (black at half alpha).
+            Vector3 eye = TestGame.Invoke(() => Camera.getCameraPosition);
+            Point cam = new Point((int)(75 + eye.X / ratio), (int)(h - 75 + eye.Z / ratio));
+            System.Drawing.Color marked = shot.GetPixel(cam.X, cam.Y), radar = shot.GetPixel(cam.X - 3, cam.Y);
+            Assert.True(Math.Abs(marked.R - radar.R / 2) <= 3 && Math.Abs(marked.G - radar.G / 2) <= 3 && Math.Abs(marked.B - radar.B / 2) <= 3);
+            Kill(enemy);
+
+            TestGame.Click(100, h - 100, 1);
+            Vector3 moved = TestGame.Invoke(() => Camera.getCameraPosition);
+            Assert.Equal(25 * ratio, moved.X, 2);
+            Assert.Equal(-25 * ratio, moved.Z, 2);
+            Assert.Equal(eye.Y, moved.Y, 2);
+            ResetView();
+        }
+
+        [Fact]
+        public void TheConsoleResetRebuildsTheUnitsFromTheMap()
+        {
+            ResetView();
+            int[] before = TestGame.Invoke(() => CMDGateway.players.SelectMany(p => p.Assets.Keys).ToArray());
+            TestGame.Key("grave");
+            TestGame.Type("reset");
+            TestGame.Key("Return");
+            TestGame.Key("grave");
+            Assert.False(ConsoleMenu.active);
+            TestGame.Frames(2);
+
+            var map = new MapDefinition();
+            IOManager.LoadFile(Settings.pathMap, ref map);
+            TestGame.Invoke(() =>
+            {
+                Assert.DoesNotContain(CMDGateway.players.SelectMany(p => p.Assets.Keys), k => before.Contains(k));
+                AssertUnitsAsOnMap(map);
+            });
+        }
+
+        [Fact]
+        public void AUnitHitTwiceInOneFlushIsRemovedOnceAndItsLaterOrdersAreDropped()
+        {
+            ResetView();
+            GameObject u = Build(CMDGateway.hpref, "Tank", -140, 120);
+            TestGame.Invoke(() =>
+            {
+                CMDGateway.AddCommand(MGResources.pool.GetComm(CommandType.DAMAGE, 0, u.Id, 9999));
+                CMDGateway.AddCommand(MGResources.pool.GetComm(CommandType.DAMAGE, 0, u.Id, 9999));
+                CMDGateway.AddCommand(MGResources.pool.GetComm(CommandType.MOVE, u.Id, MovingType.PathSmooth, new Vector2(-140, 140), true, true));
+                CMDGateway.AddCommand(MGResources.pool.GetComm(CommandType.ATTACK, u.Id, u.Id));
+                CMDGateway.Flush(new GameTime());
+                // The removals that the hits ordered ran in the same flush, after the orders.
+                Assert.False(Human.Assets.ContainsKey(u.Id));
+                Assert.Single(Explosions(), t => t.pos == u.Pos && t.time > 0);
+            });
+        }
+
+        [Fact]
+        public void ASelectedUnitThatDiesLeavesTheSelection()
+        {
+            ResetView();
+            GameObject a = Build(CMDGateway.hpref, "Tank", -160, 80), b = Build(CMDGateway.hpref, "Tank", -160, 100);
+            TestGame.Invoke(() =>
+            {
+                Human.SetSelected(a, true);
+                Human.SetSelected(b, false);
+            });
+            Kill(a);
+            TestGame.Invoke(() =>
+            {
+                Assert.Equal(new[] { b }, Human.selectedUnits.ToArray());
+                Assert.Equal(1, Human.NumOfSelectedUnits);
+                Assert.False(a.Selected);
+            });
+            Kill(b);
+            Assert.Equal(0, TestGame.Invoke(() => Human.selectedUnitsIndex));
+        }
+
+        [Fact]
+        public void APooledBulletIsReinitialisedForItsNextShotAndKeptToItsKind()
+        {
+            var pool = new ResourcePool();
+            var step = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.1), TimeSpan.Zero, TimeSpan.FromSeconds(0.1));
+            var shot = new BulletDefinition(BulletType.BULLET, "SHELL", SoundTrack.None, 50, 10, 2);
+            shot.Set(Vector3.Zero, new Vector3(10, 0, 0));
+            Bullet spent = pool.GetBul(shot);
+            while (spent.time < spent.removeTime)
+                spent.Update(step);
+            pool.Add(spent.btype, spent);
+            var shell = new BulletDefinition(BulletType.MORTAR, "MORTARSHELL", SoundTrack.None, 40, 40, 4);
+            shell.Set(Vector3.Zero, new Vector3(0, 0, 30));
+            pool.Add(BulletType.MORTAR, pool.GetBul(shell));
+
+            var next = new BulletDefinition(BulletType.BULLET, "SHELL", SoundTrack.None, 50, 30, 3);
+            next.Set(new Vector3(100, 5, 100), new Vector3(120, 5, 100));
+            Bullet again = pool.GetBul(next);
+            Assert.Same(spent, again);
+            Assert.Equal(0f, again.time);
+            Assert.Equal(30, again.damage);
+            again.Update(step);
+            Assert.Equal(100f, again.position.X, 2);
+            Assert.Equal(100f, again.position.Z, 2);
+            // The spare mortar shell is not handed out for a direct shot.
+            Assert.IsType<DirectBullet>(pool.GetBul(next));
+        }
+
+        /// <summary>Each player holds exactly the map's units for it, where the map puts them.</summary>
+        static void AssertUnitsAsOnMap(MapDefinition map)
+        {
+            var gm = new GameModels();
+            IOManager.LoadFile(Settings.gameDef, ref gm);
+            for (int i = 0; i < CMDGateway.players.Count; i++)
+            {
+                var units = map.objects.Where(o => o.pid == i).ToList();
+                var assets = CMDGateway.players[i].Assets.Values;
+                Assert.Equal(units.Count, assets.Count);
+                foreach (var o in units)
+                {
+                    string gid = gm.prototypes.Single(p => p.key == o.gid).gid;
+                    Vector3 at = new Vector3(o.pos.X, Terrain.GetHeightAt(o.pos), o.pos.Y);
+                    Assert.Contains(assets, u => u.Gid == gid && Vector3.Distance(u.Pos, at) < 0.01f);
+                }
+            }
+        }
+
+        /// <summary>The first view of the level, nothing selected, the pointer in the middle.</summary>
+        static void ResetView()
+        {
+            TestGame.Start();
+            TestGame.MoveTo(Settings.screenWidth / 2, Settings.screenHeight / 2);
+            TestGame.Invoke(() =>
+            {
+                var camera = (RTSCameraComponent)Camera;
+                camera.cameraPosition = new Vector3(-140, 73, 38);
+                camera.cameraFront = new Vector3(0.5848334f, -0.7775874f, -0.230928f);
+                Human.SetSelected(null, true);
+            });
+            TestGame.Frames(2);
+        }
+
+        /// <summary>Builds a prototype through the command queue and returns the new object.</summary>
+        static GameObject Build(int player, string name, float x, float z)
+        {
+            TestGame.Invoke(() => CMDGateway.AddCommand(new BuildCommand(player, name, new Vector2(x, z))));
+            TestGame.Frames(2);
+            return TestGame.Invoke(() => CMDGateway.players[player].Assets.Values.OrderBy(a => a.Id).Last());
+        }
+
+        static void Kill(GameObject go)
+        {
+            TestGame.Invoke(() => CMDGateway.AddCommand(MGResources.pool.GetComm(CommandType.DAMAGE, 0, go.Id, 9999)));
+            TestGame.Frames(2);
+        }
+
+        static Vector3 Ground(float x, float z)
+        {
+            return TestGame.Invoke(() => new Vector3(x, Terrain.GetHeightAt(new Vector2(x, z)), z));
+        }
+
+        static bool Walkable(Vector3 p)
+        {
+            return CMDGateway.pathMap[(int)Math.Floor(p.X / 8) + 32][(int)Math.Floor(p.Z / 8) + 32] == 1;
+        }
+
+        static Point OnScreen(Vector3 p)
+        {
+            return TestGame.Invoke(() => OnScreenNow(p));
+        }
+
+        /// <summary>Where the camera shows a world point, on the game thread.</summary>
+        static Point OnScreenNow(Vector3 p)
+        {
+            Vector3 s = TestGame.Game.GraphicsDevice.Viewport.Project(p, Camera.getProjection, Camera.getView, Matrix.Identity);
+            return new Point((int)Math.Round(s.X), (int)Math.Round(s.Y));
+        }
+
+        static List<ParticleManager.Timer> Explosions()
+        {
+            return (List<ParticleManager.Timer>)typeof(ParticleManager)
+                .GetField("particles", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
+        /// <summary>Whether the rectangle holds text in the panel's Tan (the "HP n %" lines).</summary>
+        static bool HasTan(Bitmap shot, int left, int top, int right, int bottom)
+        {
+            for (int x = left; x < right; x++)
+                for (int y = top; y < bottom; y++)
+                {
+                    System.Drawing.Color c = shot.GetPixel(x, y);
+                    if (Math.Abs(c.R - 210) + Math.Abs(c.G - 180) + Math.Abs(c.B - 140) < 40)
+                        return true;
+                }
+            return false;
+        }
+
+        static int Rgb(System.Drawing.Color c)
+        {
+            return c.ToArgb() & 0xFFFFFF;
+        }
+
+        static void WithLeftShift(Action action)
+        {
+            Xdotool("windowfocus --sync " + TestGame.Invoke(() => TestGame.Game.Window.Handle.ToInt64()));
+            Xdotool("keydown Shift_L");
+            TestGame.Frames(2);
+            try { action(); }
+            finally
+            {
+                Xdotool("keyup Shift_L");
+                TestGame.Frames(2);
+            }
+        }
+
+        static void Xdotool(string args)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false }))
+                p.WaitForExit();
+        }
+    }
+}
