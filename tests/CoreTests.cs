@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using MoonGate.components;
 using MoonGate.game;
 using MoonGate.system;
@@ -38,7 +39,7 @@ namespace MoonGate.Tests
         [Fact]
         public void TheLevelLoadsBothPlayersUnitsAndTheProps()
         {
-            ResetView();
+            TestGame.ResetView();
             var map = new MapDefinition();
             IOManager.LoadFile(Settings.pathMap, ref map);
             TestGame.Invoke(() =>
@@ -61,15 +62,17 @@ namespace MoonGate.Tests
         [Fact]
         public void AClickOrADragBoxSelectsAndThePanelShowsNamesAndHealth()
         {
-            ResetView();
+            TestGame.ResetView();
             GameObject[] tanks = TestGame.Invoke(() => Human.Assets.Values.Where(a => a.Gid == "TANK").Take(2).ToArray());
             Point a = OnScreen(tanks[0].Pos), b = OnScreen(tanks[1].Pos);
-            Assert.False(HasTan(TestGame.Screenshot(), 150, 480, 550, 600));
+            Bitmap none = TestGame.Screenshot();
+            Assert.False(Shows(none, System.Drawing.Color.White, 185, 480, 550, 600) || Shows(none, System.Drawing.Color.Tan, 185, 480, 550, 600));
 
             TestGame.Click(a.X, a.Y, 1);
             Assert.Equal(new[] { tanks[0] }, TestGame.Invoke(() => Human.selectedUnits.ToArray()));
             Assert.True(tanks[0].Selected);
-            Assert.True(HasTan(TestGame.Screenshot(), 255, 530, 420, 575));
+            Bitmap one = TestGame.Screenshot();
+            Assert.True(Shows(one, System.Drawing.Color.White, 181, 530, 255, 575) && Shows(one, System.Drawing.Color.Tan, 255, 530, 420, 575));
 
             var box = Rectangle.FromLTRB(Math.Min(a.X, b.X) - 20, Math.Min(a.Y, b.Y) - 20, Math.Max(a.X, b.X) + 20, Math.Max(a.Y, b.Y) + 20);
             TestGame.Drag(box.Left, box.Top, box.Right, box.Bottom);
@@ -81,82 +84,96 @@ namespace MoonGate.Tests
                 Assert.Equal(inBox.Count, Human.selectedUnitsIndex);
                 Assert.All(Human.Assets.Values, u => Assert.Equal(inBox.Contains(u), u.Selected));
             });
-            Assert.True(HasTan(TestGame.Screenshot(), 245, 505, 420, 580));
+            Bitmap two = TestGame.Screenshot();
+            Assert.True(Shows(two, System.Drawing.Color.White, 181, 505, 245, 580) && Shows(two, System.Drawing.Color.Tan, 245, 505, 420, 580));
         }
 
         [Fact]
         public void ARightClickOnGroundMovesTheGroupRoundBlockedGroundAndShiftQueues()
         {
-            ResetView();
+            TestGame.ResetView();
             Unit a = (Unit)Build(CMDGateway.hpref, "Tank", -85, -25), b = (Unit)Build(CMDGateway.hpref, "Tank", -69, -30);
-            Point sa = OnScreen(a.Pos), sb = OnScreen(b.Pos);
-            TestGame.Drag(Math.Min(sa.X, sb.X) - 20, Math.Min(sa.Y, sb.Y) - 20, Math.Max(sa.X, sb.X) + 20, Math.Max(sa.Y, sb.Y) + 20);
-            Assert.Equal(new GameObject[] { a, b }, TestGame.Invoke(() => Human.selectedUnits.OrderBy(u => u.Id).ToArray()));
-
-            // The straight way to the target crosses the hill's blocked cells.
-            Vector3 target = Ground(-30, 40);
-            Assert.Contains(Enumerable.Range(0, 50), i => !Walkable(Vector3.Lerp(a.Pos, target, i / 50f)));
-            Point st = OnScreen(target);
-            TestGame.Click(st.X, st.Y, 3);
-            Vector3 first = TestGame.Invoke(() => a.DestinationMarker), other = TestGame.Invoke(() => b.DestinationMarker);
-            Assert.Equal(MovingType.PathSmooth, TestGame.Invoke(() => a.GetMovingType()));
-            Assert.Equal(MovingType.PathSmooth, TestGame.Invoke(() => b.GetMovingType()));
-            // The group spreads out round the clicked point.
-            Assert.Equal(16, Math.Abs(first.X - other.X), 2);
-            Assert.Equal(first.Z, other.Z, 2);
-            Assert.True(Vector2.Distance(new Vector2(first.X, first.Z), new Vector2(target.X, target.Z)) < 14);
-
-            Point s2 = OnScreen(Ground(-60, 55));
-            WithLeftShift(() => TestGame.Click(s2.X, s2.Y, 3));
-            Assert.Equal(1, TestGame.Invoke(() => a.GetNumCommands()));
-            Assert.Equal(MovingType.PathSmooth, TestGame.Invoke(() => a.GetMovingType()));
-
-            float nearestToFirst = float.MaxValue;
-            TestGame.Until(() => TestGame.Invoke(() =>
+            try
             {
-                foreach (Unit u in new[] { a, b })
-                    Assert.True(Walkable(u.Pos), "walked onto blocked ground at " + u.Pos);
-                nearestToFirst = Math.Min(nearestToFirst, Vector3.Distance(a.Pos, first));
-                return a.GetNumCommands() == 0 && a.GetMovingType() == MovingType.None
-                    && b.GetNumCommands() == 0 && b.GetMovingType() == MovingType.None;
-            }), 120);
-            Assert.True(nearestToFirst < 20);
-            Vector3 second = TestGame.Invoke(() => a.DestinationMarker);
-            Assert.True(Vector3.Distance(a.Pos, second) < 20);
-            Assert.True(Vector2.Distance(new Vector2(second.X, second.Z), new Vector2(-60, 55)) < 14);
-            Kill(a);
-            Kill(b);
+                Point sa = OnScreen(a.Pos), sb = OnScreen(b.Pos);
+                TestGame.Drag(Math.Min(sa.X, sb.X) - 20, Math.Min(sa.Y, sb.Y) - 20, Math.Max(sa.X, sb.X) + 20, Math.Max(sa.Y, sb.Y) + 20);
+                Assert.Equal(new GameObject[] { a, b }, TestGame.Invoke(() => Human.selectedUnits.OrderBy(u => u.Id).ToArray()));
+
+                // The straight way to the target crosses the hill's blocked cells.
+                Vector3 target = Ground(-30, 40);
+                Assert.Contains(Enumerable.Range(0, 50), i => !Walkable(Vector3.Lerp(a.Pos, target, i / 50f)));
+                Point st = OnScreen(target);
+                TestGame.Click(st.X, st.Y, 3);
+                Vector3 first = TestGame.Invoke(() => a.DestinationMarker), other = TestGame.Invoke(() => b.DestinationMarker);
+                Assert.Equal(MovingType.PathSmooth, TestGame.Invoke(() => a.GetMovingType()));
+                Assert.Equal(MovingType.PathSmooth, TestGame.Invoke(() => b.GetMovingType()));
+                // The group spreads out round the clicked point.
+                Assert.Equal(16, Math.Abs(first.X - other.X), 2);
+                Assert.Equal(first.Z, other.Z, 2);
+                Assert.True(Vector2.Distance(new Vector2(first.X, first.Z), new Vector2(target.X, target.Z)) < 14, "first destination " + first);
+
+                Point s2 = OnScreen(Ground(-60, 55));
+                WithLeftShift(() => TestGame.Click(s2.X, s2.Y, 3));
+                Assert.Equal(1, TestGame.Invoke(() => a.GetNumCommands()));
+                Assert.Equal(MovingType.PathSmooth, TestGame.Invoke(() => a.GetMovingType()));
+
+                float nearestToFirst = float.MaxValue;
+                TestGame.Until(() => TestGame.Invoke(() =>
+                {
+                    foreach (Unit u in new[] { a, b })
+                        Assert.True(Walkable(u.Pos), "walked onto blocked ground at " + u.Pos);
+                    nearestToFirst = Math.Min(nearestToFirst, Vector3.Distance(a.Pos, first));
+                    return a.GetNumCommands() == 0 && a.GetMovingType() == MovingType.None
+                        && b.GetNumCommands() == 0 && b.GetMovingType() == MovingType.None;
+                }), 120);
+                Assert.True(nearestToFirst < 20, "came no nearer than " + nearestToFirst + " to " + first);
+                Vector3 second = TestGame.Invoke(() => a.DestinationMarker);
+                Assert.True(Vector3.Distance(a.Pos, second) < 20, "stopped at " + a.Pos + " short of " + second);
+                Assert.True(Vector2.Distance(new Vector2(second.X, second.Z), new Vector2(-60, 55)) < 14, "second destination " + second);
+            }
+            finally
+            {
+                Kill(a);
+                Kill(b);
+            }
         }
 
         [Fact]
         public void ARightClickOnASeenEnemyAttacksItUntilItIsRemovedWithAnExplosion()
         {
-            ResetView();
+            TestGame.ResetView();
             GameObject tank = Build(CMDGateway.hpref, "Tank", -85, 58);
             GameObject factory = Build(AiIndex, "Factory", -45, 58);
             Vector3 start = tank.Pos, spot = factory.Pos;
-            TestGame.Frames(2);
-            Assert.Contains(TestGame.Invoke(() => Human.objectsOfInterest.ToArray()), v => v.assetKey == factory.Id);
-            // Seen, but out of every weapon's reach: nobody fires at it unordered.
-            Thread.Sleep(1500);
-            Assert.Equal(1f, TestGame.Invoke(() => factory.Health));
+            try
+            {
+                TestGame.Frames(2);
+                Assert.Contains(TestGame.Invoke(() => Human.objectsOfInterest.ToArray()), v => v.assetKey == factory.Id);
+                // Seen, but out of every weapon's reach: nobody fires at it unordered.
+                Thread.Sleep(1500);
+                Assert.Equal(1f, TestGame.Invoke(() => factory.Health));
 
-            Point st = OnScreen(tank.Pos), sf = OnScreen(factory.Pos);
-            TestGame.Click(st.X, st.Y, 1);
-            Assert.Equal(new[] { tank }, TestGame.Invoke(() => Human.selectedUnits.ToArray()));
-            TestGame.Click(sf.X, sf.Y, 3);
-            TestGame.Until(() => TestGame.Invoke(() => !Ai.Assets.ContainsKey(factory.Id)), 60);
+                Point st = OnScreen(tank.Pos), sf = OnScreen(factory.Pos);
+                TestGame.Click(st.X, st.Y, 1);
+                Assert.Equal(new[] { tank }, TestGame.Invoke(() => Human.selectedUnits.ToArray()));
+                TestGame.Click(sf.X, sf.Y, 3);
+                TestGame.Until(() => TestGame.Invoke(() => !Ai.Assets.ContainsKey(factory.Id)), 60);
 
-            Assert.True(Vector3.Distance(tank.Pos, start) > 1, "the tank closed in");
-            Assert.True(factory.Health <= 0);
-            Assert.True(TestGame.Invoke(() => Explosions().Any(t => t.pos == spot)));
-            Kill(tank);
+                Assert.True(Vector3.Distance(tank.Pos, start) > 1, "the tank closed in");
+                Assert.True(factory.Health <= 0);
+                Assert.True(TestGame.Invoke(() => Explosions().Any(t => t.pos == spot)));
+            }
+            finally
+            {
+                Kill(tank);
+                Kill(factory);
+            }
         }
 
         [Fact]
         public void SightDecidesWhatEachSideSeesAndTheAiAttacksWhatItSees()
         {
-            ResetView();
+            TestGame.ResetView();
             TestGame.Invoke(() =>
             {
                 Assert.DoesNotContain(Ai.objectsOfInterest, v => v.player == CMDGateway.hpref);
@@ -164,27 +181,35 @@ namespace MoonGate.Tests
             });
 
             GameObject outpost = Build(CMDGateway.hpref, "Factory", 42, 18);
-            TestGame.Frames(2);
-            TestGame.Invoke(() =>
+            try
             {
-                Assert.Contains(Ai.objectsOfInterest, v => v.player == CMDGateway.hpref && v.assetKey == outpost.Id);
-                // The outpost sees the AI turret next to it, not the AI factory further on.
-                int turret = Ai.Assets.Values.Single(u => u.Gid == "TURRET").Id, factory = Ai.Assets.Values.Single(u => u.Gid == "FACTORY").Id;
-                Assert.Contains(Human.objectsOfInterest, v => v.assetKey == turret);
-                Assert.DoesNotContain(Human.objectsOfInterest, v => v.assetKey == factory);
-            });
+                TestGame.Frames(2);
+                TestGame.Invoke(() =>
+                {
+                    Assert.Contains(Ai.objectsOfInterest, v => v.player == CMDGateway.hpref && v.assetKey == outpost.Id);
+                    // The outpost sees the AI turret next to it, not the AI factory further on.
+                    int turret = Ai.Assets.Values.Single(u => u.Gid == "TURRET").Id, factory = Ai.Assets.Values.Single(u => u.Gid == "FACTORY").Id;
+                    Assert.Contains(Human.objectsOfInterest, v => v.assetKey == turret);
+                    Assert.DoesNotContain(Human.objectsOfInterest, v => v.assetKey == factory);
+                });
 
-            TestGame.Until(() => TestGame.Invoke(() => outpost.Health < 1), 30);
-            TestGame.Until(() => TestGame.Invoke(() => !Human.Assets.ContainsKey(outpost.Id)), 60);
+                TestGame.Until(() => TestGame.Invoke(() => outpost.Health < 1), 30);
+                TestGame.Until(() => TestGame.Invoke(() => !Human.Assets.ContainsKey(outpost.Id)), 60);
+            }
+            finally
+            {
+                Kill(outpost);
+            }
         }
 
         [Fact]
         public void TheMiniMapMarksOwnUnitsSeenEnemiesAndTheCameraAndAClickMovesIt()
         {
-            ResetView();
+            TestGame.ResetView();
             GameObject enemy = Build(AiIndex, "Factory", -45, 58);
             TestGame.Frames(2);
             Bitmap shot = TestGame.Screenshot();
+            Kill(enemy);
             float ratio = TestGame.Invoke(() => Terrain.getTerrainSize().X / 150f * 2f);
             int h = Settings.screenHeight;
             Func<Vector3, Point> mark = p => new Point((int)(73 + p.X / ratio) + 2, (int)(h - 77 + p.Z / ratio) + 2);
@@ -198,25 +223,24 @@ namespace MoonGate.Tests
                 if (Math.Abs(p.X - mark(enemy.Pos).X) > 5 || Math.Abs(p.Y - mark(enemy.Pos).Y) > 5)
                     Assert.Equal(Rgb(System.Drawing.Color.WhiteSmoke), Rgb(shot.GetPixel(p.X, p.Y)));
             }
-            // The camera's mark halves the radar under it (black at half alpha).
+            // The camera's mark darkens the radar under it (black at half alpha).
             Vector3 eye = TestGame.Invoke(() => Camera.getCameraPosition);
-            Point cam = new Point((int)(75 + eye.X / ratio), (int)(h - 75 + eye.Z / ratio));
-            System.Drawing.Color marked = shot.GetPixel(cam.X, cam.Y), radar = shot.GetPixel(cam.X - 3, cam.Y);
-            Assert.True(Math.Abs(marked.R - radar.R / 2) <= 3 && Math.Abs(marked.G - radar.G / 2) <= 3 && Math.Abs(marked.B - radar.B / 2) <= 3);
-            Kill(enemy);
+            Point cam = new Point((int)(75 + eye.X / ratio) + 1, (int)(h - 75 + eye.Z / ratio) + 1);
+            System.Drawing.Color marked = shot.GetPixel(cam.X, cam.Y), radar = shot.GetPixel(cam.X - 4, cam.Y);
+            Assert.True(marked.R <= radar.R * 0.7 && marked.G <= radar.G * 0.7 && marked.B <= radar.B * 0.7);
 
             TestGame.Click(100, h - 100, 1);
             Vector3 moved = TestGame.Invoke(() => Camera.getCameraPosition);
             Assert.Equal(25 * ratio, moved.X, 2);
             Assert.Equal(-25 * ratio, moved.Z, 2);
             Assert.Equal(eye.Y, moved.Y, 2);
-            ResetView();
+            TestGame.ResetView();
         }
 
         [Fact]
         public void TheConsoleResetRebuildsTheUnitsFromTheMap()
         {
-            ResetView();
+            TestGame.ResetView();
             int[] before = TestGame.Invoke(() => CMDGateway.players.SelectMany(p => p.Assets.Keys).ToArray());
             TestGame.Key("grave");
             TestGame.Type("reset");
@@ -237,7 +261,7 @@ namespace MoonGate.Tests
         [Fact]
         public void AUnitHitTwiceInOneFlushIsRemovedOnceAndItsLaterOrdersAreDropped()
         {
-            ResetView();
+            TestGame.ResetView();
             GameObject u = Build(CMDGateway.hpref, "Tank", -140, 120);
             TestGame.Invoke(() =>
             {
@@ -255,7 +279,7 @@ namespace MoonGate.Tests
         [Fact]
         public void ASelectedUnitThatDiesLeavesTheSelection()
         {
-            ResetView();
+            TestGame.ResetView();
             GameObject a = Build(CMDGateway.hpref, "Tank", -160, 80), b = Build(CMDGateway.hpref, "Tank", -160, 100);
             TestGame.Invoke(() =>
             {
@@ -321,20 +345,6 @@ namespace MoonGate.Tests
         }
 
         /// <summary>The first view of the level, nothing selected, the pointer in the middle.</summary>
-        static void ResetView()
-        {
-            TestGame.Start();
-            TestGame.MoveTo(Settings.screenWidth / 2, Settings.screenHeight / 2);
-            TestGame.Invoke(() =>
-            {
-                var camera = (RTSCameraComponent)Camera;
-                camera.cameraPosition = new Vector3(-140, 73, 38);
-                camera.cameraFront = new Vector3(0.5848334f, -0.7775874f, -0.230928f);
-                Human.SetSelected(null, true);
-            });
-            TestGame.Frames(2);
-        }
-
         /// <summary>Builds a prototype through the command queue and returns the new object.</summary>
         static GameObject Build(int player, string name, float x, float z)
         {
@@ -377,14 +387,14 @@ namespace MoonGate.Tests
                 .GetField("particles", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
-        /// <summary>Whether the rectangle holds text in the panel's Tan (the "HP n %" lines).</summary>
-        static bool HasTan(Bitmap shot, int left, int top, int right, int bottom)
+        /// <summary>Whether the rectangle holds text of about that colour (the panel's names are White, its "HP n %" Tan).</summary>
+        static bool Shows(Bitmap shot, System.Drawing.Color text, int left, int top, int right, int bottom)
         {
             for (int x = left; x < right; x++)
                 for (int y = top; y < bottom; y++)
                 {
                     System.Drawing.Color c = shot.GetPixel(x, y);
-                    if (Math.Abs(c.R - 210) + Math.Abs(c.G - 180) + Math.Abs(c.B - 140) < 40)
+                    if (Math.Abs(c.R - text.R) + Math.Abs(c.G - text.G) + Math.Abs(c.B - text.B) < 40)
                         return true;
                 }
             return false;

@@ -1,30 +1,56 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using MoonGate.system.audio;
+using Moongate.game.objects.bullets;
 using Xunit;
 
 namespace MoonGate.Tests
 {
     /// <summary>
-    /// GameSound is static and shared with the started game: when the game runs, its sound (and
-    /// its music) is kept and each test runs on the game thread, between two frames.
+    /// GameSound is static and shared with the started game: each test runs on the game thread,
+    /// between two frames, and leaves the game's music playing.
     /// </summary>
     [Collection("Game")]
     public class SoundTests
     {
         public SoundTests()
         {
-            if (TestGame.Game == null)
-                GameSound.Init();
+            TestGame.Start();
         }
 
         private static void Run(Action test)
         {
-            if (TestGame.Game != null)
-                TestGame.Invoke(test);
-            else
-                test();
+            TestGame.Invoke(test);
+        }
+
+        private static List<Cue> Cues(string name)
+        {
+            return TestGame.Cues().FindAll(c => c.Name == name);
+        }
+
+        [Fact]
+        public void TheMusicStartedWhenTheLevelLoaded()
+        {
+            Assert.Contains("Music01", TestGame.CuesAtStart);
+        }
+
+        [Fact]
+        public void AWeaponsBulletWithASoundPlaysItWhenFired()
+        {
+            Run(() =>
+            {
+                int before = Cues("Tank").Count;
+                var bullet = new BulletDefinition(BulletType.BULLET, "SHELL", SoundTrack.Tank, 50, 1, 1);
+                bullet.Set(new Vector3(0, 50, 0), new Vector3(10, 50, 0));
+                BulletManager.AddBullet(bullet);
+                List<Cue> tank = Cues("Tank");
+                Assert.Equal(before + 1, tank.Count);
+                Assert.True(GameSound.IsPlaying(tank.Last()));
+                GameSound.Stop(tank.Last());
+            });
         }
 
         [Fact]
@@ -81,8 +107,7 @@ namespace MoonGate.Tests
                 Assert.False(GameSound.IsPlaying(tank));
                 Assert.False(GameSound.IsPlaying(gun));
                 // Put the started game's music back.
-                if (TestGame.Game != null)
-                    GameSound.Play(SoundTrack.Music01);
+                GameSound.Play(SoundTrack.Music01);
             });
         }
 

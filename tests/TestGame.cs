@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -6,7 +7,9 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
+using MoonGate.system.audio;
 using Xunit;
 using XColor = Microsoft.Xna.Framework.Graphics.Color;
 
@@ -30,6 +33,9 @@ namespace MoonGate.Tests
 
         public static MoonGateGame Game { get; private set; }
 
+        /// <summary>The names of the cues playing once the level had loaded.</summary>
+        public static string[] CuesAtStart { get; private set; }
+
         /// <summary>A frame shown while the level was still loading.</summary>
         public static Bitmap LoadingShot { get; private set; }
 
@@ -39,7 +45,7 @@ namespace MoonGate.Tests
             {
                 if (Game != null)
                     return;
-                Directory.SetCurrentDirectory(Path.GetDirectoryName(typeof(MoonGateGame).Assembly.Location));
+                Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
                 var made = new ManualResetEvent(false);
                 var thread = new Thread(() =>
                 {
@@ -61,7 +67,7 @@ namespace MoonGate.Tests
                     Bitmap shot = Screenshot();
                     if (loading.GetValue(Game) == null)
                         return true;
-                    if (shot.GetPixel(0, 0).ToArgb() == System.Drawing.Color.Black.ToArgb() && LoadingShot == null)
+                    if ((shot.GetPixel(0, 0).ToArgb() & 0xFFFFFF) == 0 && LoadingShot == null)
                         return false;
                     if (LoadingShot == null)
                         LoadingShot = shot;
@@ -69,7 +75,30 @@ namespace MoonGate.Tests
                 }, 300);
                 Invoke(() => Game.Components.Add(counter = new FrameCounter(Game)));
                 Until(() => counter.Updates > 2, 60);
+                CuesAtStart = Invoke(() => Cues().FindAll(c => c.IsPlaying).ConvertAll(c => c.Name).ToArray());
             }
+        }
+
+        /// <summary>The cues the game's sound manager holds.</summary>
+        public static List<Cue> Cues()
+        {
+            object sound = typeof(GameSound).GetField("soundManager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return (List<Cue>)sound.GetType().GetField("cues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sound);
+        }
+
+        /// <summary>Puts the camera back where the level starts it, the pointer mid-screen, and selects nothing.</summary>
+        public static void ResetView()
+        {
+            Start();
+            MoveTo(MoonGate.system.Settings.screenWidth / 2, MoonGate.system.Settings.screenHeight / 2);
+            Invoke(() =>
+            {
+                var camera = (MoonGate.components.RTSCameraComponent)Game.Services.GetService(typeof(MoonGate.components.IRTSCamera));
+                camera.cameraPosition = new Vector3(-140, 73, 38);
+                camera.cameraFront = new Vector3(0.5848334f, -0.7775874f, -0.230928f);
+                ((Moongate.game.players.HPlayer)MoonGate.game.CMDGateway.players[MoonGate.game.CMDGateway.hpref]).SetSelected(null, true);
+            });
+            Frames(2);
         }
 
         /// <summary>Runs the action on the game thread, between two frames.</summary>
@@ -159,7 +188,9 @@ namespace MoonGate.Tests
         public static void MoveTo(int x, int y)
         {
             System.Drawing.Point p = Invoke(() => window.PointToScreen(new System.Drawing.Point(x, y)));
-            Xdotool("mousemove --sync " + p.X + " " + p.Y);
+            // --sync waits for the pointer to move, which it doesn't when it is already there.
+            if (p != Cursor.Position)
+                Xdotool("mousemove --sync " + p.X + " " + p.Y);
             Frames(2);
         }
 

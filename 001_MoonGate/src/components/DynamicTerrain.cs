@@ -717,11 +717,7 @@ namespace MoonGate.components
                         for (int i = 0; i < qTree[index].tp.vertices.Length; i++)
                         {
                             Vector3 vertpos = qTree[index].tp.vertices[i].Position;
-                            // Vertex positions are patch-local and shifted by half the width,
-                            // which puts them in the same space as the picked point. The offset
-                            // uses myWidth for Z as well.
-                            vertpos.X -= myWidth / 2;
-                            vertpos.Z -= myWidth / 2;
+                            // Vertex positions are already in world space, as the picked point is.
                             float dist = Vector3.Distance(basepos, vertpos);
 
                             int xx = (int)(vertpos.X / newWidthR) + myWidth / 2;
@@ -761,8 +757,6 @@ namespace MoonGate.components
                                 for (int j = 0; j < qTree[nodeFix[c]].tp.vertices.Length; j++)
                                 {
                                     Vector3 vertpos = qTree[nodeFix[c]].tp.vertices[j].Position;
-                                    vertpos.X -= myWidth / 2;
-                                    vertpos.Z -= myWidth / 2;
                                     float dist = Vector3.Distance(basepos, vertpos);
 
                                     int xx = (int)(vertpos.X / newWidthR) + myWidth / 2;

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -60,11 +61,32 @@ namespace Microsoft.Xna.Framework
         }
     }
 
-    public class Game : IDisposable
+    internal class GameForm : Form
+    {
+        internal GraphicsDevice Device;
+
+        public GameForm()
+        {
+            SetStyle(ControlStyles.Opaque, true);
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            if (Device != null)
+            {
+                lock (Device.BackBufferLock)
+                {
+                    e.Graphics.DrawImageUnscaled(Device.BackBuffer, 0, 0);
+                }
+            }
+        }
+    }
+
+    public class Game : IDisposable, IMessageFilter
     {
         /// <summary>The game whose window Keyboard and Mouse read.</summary>
         internal static Game Current;
-        internal readonly Form Form = new Form { KeyPreview = true };
+        internal readonly GameForm Form = new GameForm();
         internal readonly HashSet<Input.Keys> PressedKeys = new HashSet<Input.Keys>();
         internal int Wheel;
         private volatile bool exit;
@@ -75,11 +97,9 @@ namespace Microsoft.Xna.Framework
             Current = this;
             Content = new ContentManager(Services);
             Window = new GameWindow(Form);
-            Form.KeyDown += (s, e) => { lock (PressedKeys) PressedKeys.Add(ToXna(e.KeyCode)); };
-            Form.KeyUp += (s, e) => { lock (PressedKeys) PressedKeys.Remove(ToXna(e.KeyCode)); };
             Form.MouseWheel += (s, e) => Wheel += e.Delta;
-            Form.Activated += (s, e) => active = true;
-            Form.Deactivate += (s, e) => { active = false; lock (PressedKeys) PressedKeys.Clear(); };
+            Form.GotFocus += (s, e) => active = true;
+            Form.LostFocus += (s, e) => { active = false; lock (PressedKeys) PressedKeys.Clear(); };
             Form.FormClosed += (s, e) => exit = true;
         }
 
@@ -101,20 +121,35 @@ namespace Microsoft.Xna.Framework
             exit = true;
         }
 
+        /// <summary>
+        /// Frames run from Application.Idle: each one invalidates the window, so the message loop paints it and
+        /// comes back to Idle without waiting (Mono's DoEvents waits up to 15 ms whenever X events bring no message).
+        /// Control.Invoke'd delegates run between frames.
+        /// </summary>
         public void Run()
         {
             var manager = (IGraphicsDeviceManager)Services.GetService(typeof(IGraphicsDeviceManager));
             manager.CreateDevice();
             var pp = GraphicsDevice.PresentationParameters;
             Form.ClientSize = new System.Drawing.Size(pp.BackBufferWidth, pp.BackBufferHeight);
+            Form.Device = GraphicsDevice;
             Form.Show();
-            Form.Activate();
             Initialize();
+            var loop = new ApplicationContext();
+            var thread = Thread.CurrentThread;
             var clock = Stopwatch.StartNew();
             var last = TimeSpan.Zero;
-            while (!exit)
+            EventHandler frame = (s, e) =>
             {
-                Application.DoEvents();
+                if (Thread.CurrentThread != thread)
+                {
+                    return;
+                }
+                if (exit)
+                {
+                    loop.ExitThread();
+                    return;
+                }
                 var now = clock.Elapsed;
                 var time = new GameTime(now, now - last, now, now - last);
                 last = now;
@@ -123,9 +158,14 @@ namespace Microsoft.Xna.Framework
                 {
                     Draw(time);
                     manager.EndDraw();
-                    Present();
+                    Form.Invalidate();
                 }
-            }
+            };
+            Application.Idle += frame;
+            Application.AddMessageFilter(this);
+            Application.Run(loop);
+            Application.RemoveMessageFilter(this);
+            Application.Idle -= frame;
             Exiting?.Invoke(this, EventArgs.Empty);
             UnloadContent();
             if (!Form.IsDisposed)
@@ -184,16 +224,29 @@ namespace Microsoft.Xna.Framework
             Form.Dispose();
         }
 
-        private void Present()
+        /// <summary>
+        /// Keeps the pressed keys from the key messages of every window of the game's thread (as XNA reads the
+        /// keyboard whichever of them has focus, e.g. the editor window).
+        /// </summary>
+        bool IMessageFilter.PreFilterMessage(ref Message m)
         {
-            var image = GraphicsDevice.BackBuffer;
-            lock (image)
+            const int KeyDown = 0x100, KeyUp = 0x101, SysKeyDown = 0x104, SysKeyUp = 0x105;
+            if (m.Msg == KeyDown || m.Msg == KeyUp || m.Msg == SysKeyDown || m.Msg == SysKeyUp)
             {
-                using (var g = Form.CreateGraphics())
+                var key = ToXna((Keys)(int)m.WParam & Keys.KeyCode);
+                lock (PressedKeys)
                 {
-                    g.DrawImageUnscaled(image, 0, 0);
+                    if (m.Msg == KeyDown || m.Msg == SysKeyDown)
+                    {
+                        PressedKeys.Add(key);
+                    }
+                    else
+                    {
+                        PressedKeys.Remove(key);
+                    }
                 }
             }
+            return false;
         }
 
         /// <summary>Windows Forms reports Shift, Control and Alt without their side: they count as the left keys.</summary>

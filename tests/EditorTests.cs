@@ -1,0 +1,252 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Xna.Framework;
+using MoonGate.components;
+using MoonGate.editor;
+using MoonGate.game;
+using MoonGate.game.objects;
+using MoonGate.system;
+using MoonGate.system.Utils;
+using Moongate.editor;
+using Moongate.game.maps;
+using Xunit;
+
+namespace MoonGate.Tests
+{
+    /// <summary>The map editor (issue 6), driven through the started game and its editor window.</summary>
+    [Collection("Game")]
+    public class EditorTests
+    {
+        // A point of the first view that lies on open ground, away from the units.
+        private const int X = 640, Y = 200;
+
+        public EditorTests()
+        {
+            TestGame.Start();
+        }
+
+        private static IDynamicTerrain Terrain
+        {
+            get { return (IDynamicTerrain)TestGame.Game.Services.GetService(typeof(IDynamicTerrain)); }
+        }
+
+        private static Vector3 Ground(int x, int y)
+        {
+            return TestGame.Invoke(() =>
+            {
+                var camera = (IRTSCamera)TestGame.Game.Services.GetService(typeof(IRTSCamera));
+                return Terrain.PickTerrain(MathUtils.CalculateCursorRay(TestGame.Game.GraphicsDevice,
+                    camera.getProjection, camera.getView, new Vector2(x, y)));
+            });
+        }
+
+        /// <summary>Turns the editor on (Left Control) and picks a mode in its window.</summary>
+        private static void Edit(EditorMode mode)
+        {
+            TestGame.ResetView();
+            if (!TestGame.Invoke(() => Editor.Active))
+                TestGame.Key("Control_L");
+            TestGame.Invoke(() => Control<ComboBox>("modes").SelectedItem = mode);
+            TestGame.MoveTo(X, Y);
+        }
+
+        private static void Leave()
+        {
+            if (TestGame.Invoke(() => Editor.Active))
+                TestGame.Key("Control_L");
+        }
+
+        private static T Control<T>(string name)
+        {
+            return (T)typeof(EditorForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Editor.Form);
+        }
+
+        private static EnviroObject Ghost
+        {
+            get { return (EnviroObject)typeof(Editor).GetField("env", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
+        }
+
+        private static int Props()
+        {
+            return TestGame.Invoke(() => Terrain.GetQTree().Where(n => n.tp != null).Sum(n => n.envObjects.Count));
+        }
+
+        [Fact]
+        public void LeftControlShowsAndHidesTheEditorWindow()
+        {
+            TestGame.Key("Control_L");
+            Assert.True(TestGame.Invoke(() => Editor.Active && Editor.Form.Visible));
+            TestGame.Key("Control_L");
+            Assert.False(TestGame.Invoke(() => Editor.Active || Editor.Form.Visible));
+        }
+
+        [Fact]
+        public void TexturePaintingGivesTheVerticesUnderTheCursorThePickedTexture()
+        {
+            Edit(EditorMode.TEXTURE_PAINT);
+            TestGame.Invoke(() => Control<ComboBox>("texture").SelectedIndex = 2);
+            Vector3 spot = Ground(X, Y);
+            TestGame.Click(X, Y, 1);
+            Leave();
+
+            Vector4 weights = TestGame.Invoke(() => Terrain.GetQTree().Where(n => n.tp != null).SelectMany(n => n.tp.vertices)
+                .OrderBy(v => Vector3.DistanceSquared(v.Position, spot)).First().TexWeights);
+            Assert.Equal(Vector4.UnitZ, weights);
+        }
+
+        [Fact]
+        public void ElevatingRaisesTheGroundWithTheLeftButtonAndLowersItWithTheRight()
+        {
+            Edit(EditorMode.TERRAIN_ELEVATE);
+            Vector3 spot = Ground(X, Y);
+            float before = TestGame.Invoke(() => Terrain.GetHeightAt(spot));
+            TestGame.Click(X, Y, 1);
+            float raised = TestGame.Invoke(() => Terrain.GetHeightAt(spot));
+            TestGame.Click(X, Y, 3);
+            float lowered = TestGame.Invoke(() => Terrain.GetHeightAt(spot));
+            Leave();
+
+            Assert.True(raised > before, raised + " > " + before);
+            Assert.True(lowered < raised, lowered + " < " + raised);
+        }
+
+        [Fact]
+        public void APropPickedInTheFormFollowsTheCursorTurnsIsPlacedDroppedAndPickedUpAgain()
+        {
+            Edit(EditorMode.EVIRO_PLACEMENT);
+            TestGame.Invoke(() => Control<ListBox>("props").SelectedItem = "ROCK");
+            TestGame.Frames(2);
+            Vector3 spot = Ground(X, Y);
+            Assert.Equal("ROCK", TestGame.Invoke(() => Ghost.Gid));
+            Assert.True(Vector3.Distance(spot, TestGame.Invoke(() => Ghost.Pos)) < 1.5f);
+
+            float turn = TestGame.Invoke(() => Ghost.Rot.Y);
+            TestGame.Key("w");
+            Assert.True(TestGame.Invoke(() => Ghost.Rot.Y) > turn);
+            TestGame.Key("q");
+            TestGame.Key("q");
+            Assert.True(TestGame.Invoke(() => Ghost.Rot.Y) < turn);
+
+            int props = Props();
+            TestGame.Click(X, Y, 1);
+            Assert.Equal(props + 1, Props());
+            TestGame.Click(X, Y, 3);
+            Assert.Null(TestGame.Invoke(() => Ghost));
+            TestGame.Click(X, Y, 1);
+            Leave();
+
+            // With nothing held, the click took the prop under the cursor back into the hand.
+            Assert.Equal(props, Props());
+            Assert.Equal("ROCK", TestGame.Invoke(() => Ghost.Gid));
+        }
+
+        [Fact]
+        public void AUnitPlacedForThePickedPlayerAppearsAndIsListed()
+        {
+            Edit(EditorMode.UNIT_PLACEMENT);
+            TestGame.Invoke(() =>
+            {
+                Editor.Form.CreatedPlayers.SelectedIndex = 1;
+                Control<ListBox>("units").SelectedItem = "Mlrs";
+            });
+            int units = TestGame.Invoke(() => CMDGateway.players[1].Assets.Count);
+            int listed = TestGame.Invoke(() => Editor.Form.CreatedObjects.Count);
+            Vector3 spot = Ground(X, Y);
+            TestGame.Click(X, Y, 1);
+            Leave();
+
+            Assert.Equal(units + 1, TestGame.Invoke(() => CMDGateway.players[1].Assets.Count));
+            Assert.Contains(TestGame.Invoke(() => CMDGateway.players[1].Assets.Values.ToList()),
+                go => go.Gid == "MLRS" && Vector2.Distance(new Vector2(go.Pos.X, go.Pos.Z), new Vector2(spot.X, spot.Z)) < 1);
+            Assert.Equal(listed + 1, TestGame.Invoke(() => Editor.Form.CreatedObjects.Count));
+            Assert.StartsWith("1/Mlrs/", TestGame.Invoke(() => Editor.Form.CreatedObjects[listed].ToString()));
+        }
+
+        [Fact]
+        public void StorageContainerFilesRoundTripThroughTheStorageDevice()
+        {
+            byte[][] costs = { new byte[] { 1, 0, 1 }, new byte[] { 0, 1, 1 } };
+            TestGame.Invoke(() => IOManager.SaveFile("costs.dat", ref costs));
+            byte[][] read = null;
+            TestGame.Invoke(() => IOManager.LoadFile("costs.dat", ref read));
+
+            Assert.True(TestGame.Invoke(() => IOManager.FileExists("costs.dat", true)));
+            Assert.False(TestGame.Invoke(() => IOManager.FileExists("costs.dat", false)));
+            Assert.Equal(costs, read);
+        }
+
+        /// <summary>
+        /// Escape, in a game started from its own folder as a player starts it, writes the
+        /// terrain paint and the map; a second start loads both and saves them unchanged.
+        /// </summary>
+        [Fact]
+        public void EscapeSavesPaintAndMapAndTheNextStartLoadsThem()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "moongate-" + Guid.NewGuid().ToString("N"));
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            Directory.CreateDirectory(dir);
+            foreach (string file in Directory.GetFiles(bin, "*.dll").Concat(Directory.GetFiles(bin, "MoonGate.exe*")))
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            foreach (string file in Directory.GetFiles(Path.Combine(bin, "Content"), "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(dir, file.Substring(bin.Length).TrimStart('/'));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            string map = Path.Combine(dir, "Content/maps/test/map.dat"), paint = Path.Combine(dir, "Content/maps/test/terrainTex.dat");
+
+            RunAndEscape(dir);
+            var first = new MapDefinition();
+            IOManager.LoadFile(map, ref first);
+            Assert.True(File.Exists(paint));
+            Assert.Equal(2, first.players.Count);
+            Assert.Equal(10, first.objects.Count);
+            Assert.Equal(6, first.props.Count);
+            string savedPaint = File.ReadAllText(paint), savedMap = File.ReadAllText(map);
+
+            RunAndEscape(dir);
+            Assert.Equal(savedPaint, File.ReadAllText(paint));
+            Assert.Equal(savedMap, File.ReadAllText(map));
+            Directory.Delete(dir, true);
+        }
+
+        private static void RunAndEscape(string dir)
+        {
+            var info = new ProcessStartInfo("mono", "MoonGate.exe") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
+            string[] before = Xdotool("search --onlyvisible --name .*").Split('\n');
+            using (Process game = Process.Start(info))
+            {
+                string line;
+                while ((line = game.StandardOutput.ReadLine()) != null && !line.StartsWith("PropsManager.Init"))
+                {
+                }
+                // The new game's window is the one that was not there before it started.
+                string window = Xdotool("search --onlyvisible --name .*").Split('\n').Except(before).First();
+                for (int i = 0; i < 20 && !game.HasExited; i++)
+                {
+                    Xdotool("windowfocus --sync " + window);
+                    Xdotool("keydown Escape");
+                    game.WaitForExit(500);
+                    Xdotool("keyup Escape");
+                }
+                Assert.True(game.WaitForExit(30000));
+                game.StandardOutput.ReadToEnd();
+            }
+        }
+
+        private static string Xdotool(string args)
+        {
+            var info = new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process p = Process.Start(info))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return output;
+            }
+        }
+    }
+}
