@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -407,21 +406,15 @@ namespace MoonGate.Tests
 
         static void WithLeftShift(Action action)
         {
-            Xdotool("windowfocus --sync " + TestGame.Invoke(() => TestGame.Game.Window.Handle.ToInt64()));
-            Xdotool("keydown Shift_L");
+            TestGame.Xdotool("windowfocus --sync " + TestGame.Invoke(() => TestGame.Game.Window.Handle.ToInt64()));
+            TestGame.Xdotool("keydown Shift_L");
             TestGame.Frames(2);
             try { action(); }
             finally
             {
-                Xdotool("keyup Shift_L");
+                TestGame.Xdotool("keyup Shift_L");
                 TestGame.Frames(2);
             }
-        }
-
-        static void Xdotool(string args)
-        {
-            using (Process p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false }))
-                p.WaitForExit();
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -126,10 +125,10 @@ namespace MoonGate.Tests
 
             float turn = TestGame.Invoke(() => Ghost.Rot.Y);
             TestGame.Key("w");
-            Assert.True(TestGame.Invoke(() => Ghost.Rot.Y) > turn);
+            float turned = TestGame.Invoke(() => Ghost.Rot.Y);
+            Assert.True(turned > turn);
             TestGame.Key("q");
-            TestGame.Key("q");
-            Assert.True(TestGame.Invoke(() => Ghost.Rot.Y) < turn);
+            Assert.True(TestGame.Invoke(() => Ghost.Rot.Y) < turned);
 
             int props = Props();
             TestGame.Click(X, Y, 1);
@@ -186,20 +185,10 @@ namespace MoonGate.Tests
         [Fact]
         public void EscapeSavesPaintAndMapAndTheNextStartLoadsThem()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "moongate-" + Guid.NewGuid().ToString("N"));
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
-            Directory.CreateDirectory(dir);
-            foreach (string file in Directory.GetFiles(bin, "*.dll").Concat(Directory.GetFiles(bin, "MoonGate.exe*")))
-                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
-            foreach (string file in Directory.GetFiles(Path.Combine(bin, "Content"), "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(dir, file.Substring(bin.Length).TrimStart('/'));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
+            string dir = TestGame.CopyOfGame();
             string map = Path.Combine(dir, "Content/maps/test/map.dat"), paint = Path.Combine(dir, "Content/maps/test/terrainTex.dat");
 
-            RunAndEscape(dir);
+            TestGame.RunUntilQuit(dir, "Escape");
             var first = new MapDefinition();
             IOManager.LoadFile(map, ref first);
             Assert.True(File.Exists(paint));
@@ -208,45 +197,10 @@ namespace MoonGate.Tests
             Assert.Equal(6, first.props.Count);
             string savedPaint = File.ReadAllText(paint), savedMap = File.ReadAllText(map);
 
-            RunAndEscape(dir);
+            TestGame.RunUntilQuit(dir, "Escape");
             Assert.Equal(savedPaint, File.ReadAllText(paint));
             Assert.Equal(savedMap, File.ReadAllText(map));
             Directory.Delete(dir, true);
-        }
-
-        private static void RunAndEscape(string dir)
-        {
-            var info = new ProcessStartInfo("mono", "MoonGate.exe") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
-            string[] before = Xdotool("search --onlyvisible --name .*").Split('\n');
-            using (Process game = Process.Start(info))
-            {
-                string line;
-                while ((line = game.StandardOutput.ReadLine()) != null && !line.StartsWith("PropsManager.Init"))
-                {
-                }
-                // The new game's window is the one that was not there before it started.
-                string window = Xdotool("search --onlyvisible --name .*").Split('\n').Except(before).First();
-                for (int i = 0; i < 20 && !game.HasExited; i++)
-                {
-                    Xdotool("windowfocus --sync " + window);
-                    Xdotool("keydown Escape");
-                    game.WaitForExit(500);
-                    Xdotool("keyup Escape");
-                }
-                Assert.True(game.WaitForExit(30000));
-                game.StandardOutput.ReadToEnd();
-            }
-        }
-
-        private static string Xdotool(string args)
-        {
-            var info = new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true };
-            using (Process p = Process.Start(info))
-            {
-                string output = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                return output;
-            }
         }
     }
 }

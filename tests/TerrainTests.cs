@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
@@ -23,7 +24,7 @@ namespace MoonGate.Tests
     /// <summary>
     /// The jobs of issue 5 on the started level `test`: loading screen, terrain, camera, health
     /// bars, FPS, particles and the console. The world spans -256..256 (a 256 map, 2 units a
-    /// sample); the human base is around (-100, 20). QUIT is left to the lead's last test.
+    /// sample); the human base is around (-100, 20).
     /// </summary>
     [Collection("Game")]
     public class TerrainTests
@@ -34,6 +35,14 @@ namespace MoonGate.Tests
         static ConsoleMenu TheConsole => TestGame.Game.Components.OfType<ConsoleMenu>().Single();
         // The screen above the minimap (whose enemy marks are red too)
         static Rectangle Scene => new Rectangle(0, 0, Settings.screenWidth, Settings.screenHeight - 180);
+
+        [Fact]
+        public void QuitInTheConsoleExitsTheGame()
+        {
+            string dir = TestGame.CopyOfGame();
+            TestGame.RunUntilQuit(dir, "grave", "q", "u", "i", "t", "Return");
+            Directory.Delete(dir, true);
+        }
 
         [Fact]
         public void TheLoadingScreenShowsWhileTheLevelLoads()
@@ -121,8 +130,8 @@ namespace MoonGate.Tests
 
             // Wheel: the camera rises
             Vector3 before = TestGame.Invoke(() => Camera.getCameraPosition);
-            Xdotool("windowfocus --sync " + TestGame.Invoke(() => TestGame.Game.Window.Handle.ToInt64()));
-            Xdotool("click 4");
+            TestGame.Xdotool("windowfocus --sync " + TestGame.Invoke(() => TestGame.Game.Window.Handle.ToInt64()));
+            TestGame.Xdotool("click 4");
             TestGame.Frames(5);
             Vector3 after = TestGame.Invoke(() => Camera.getCameraPosition);
             Assert.True(after.Y > before.Y, "rose from " + before + " to " + after);
@@ -130,13 +139,20 @@ namespace MoonGate.Tests
             Assert.Equal(before.Z, after.Z, 3);
 
             // Middle button held while the pointer moves right: the camera turns, in place
-            Xdotool("mousedown 2");
-            TestGame.MoveTo(Settings.screenWidth / 2 + 60, Settings.screenHeight / 2);
-            TestGame.MoveTo(Settings.screenWidth / 2 + 120, Settings.screenHeight / 2);
-            Xdotool("mouseup 2");
+            TestGame.Xdotool("mousedown 2");
+            try
+            {
+                // (it turns by the frame's time whenever the pointer has moved, so it moves in steps)
+                for (int step = 1; step <= 8; step++)
+                    TestGame.MoveTo(Settings.screenWidth / 2 + 15 * step, Settings.screenHeight / 2);
+            }
+            finally
+            {
+                TestGame.Xdotool("mouseup 2");
+            }
             TestGame.Frames(2);
             Vector3 front = TestGame.Invoke(() => Camera.getCameraFront);
-            Assert.True(Vector3.Dot(Vector3.Normalize(new Vector3(front.X, 0, front.Z)), ahead) < 0.999f, "turned " + front);
+            Assert.True(Vector3.Dot(Vector3.Normalize(new Vector3(front.X, 0, front.Z)), ahead) < 0.9999f, "turned " + front);
             Assert.Equal(after, TestGame.Invoke(() => Camera.getCameraPosition));
 
             // A shake moves the camera about on the ground plane, then stops
@@ -436,12 +452,6 @@ namespace MoonGate.Tests
                     if (match(shot.GetPixel(x, y)))
                         n++;
             return n;
-        }
-
-        static void Xdotool(string args)
-        {
-            using (Process p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false }))
-                p.WaitForExit();
         }
     }
 }

@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Xna.Framework;
@@ -17,8 +20,16 @@ namespace MoonGate.Tests
 {
     /// <summary>Test classes that use the started game share it and never run at the same time.</summary>
     [CollectionDefinition("Game")]
-    public class GameCollection
+    public class GameCollection : ICollectionFixture<GameCollection.Shutdown>
     {
+        /// <summary>Ends the started game once the collection's tests have run.</summary>
+        public class Shutdown : IDisposable
+        {
+            public void Dispose()
+            {
+                TestGame.Stop();
+            }
+        }
     }
 
     /// <summary>
@@ -30,6 +41,7 @@ namespace MoonGate.Tests
         private static readonly object startLock = new object();
         private static Control window;
         private static FrameCounter counter;
+        private static Thread thread;
 
         public static MoonGateGame Game { get; private set; }
 
@@ -47,7 +59,7 @@ namespace MoonGate.Tests
                     return;
                 Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
                 var made = new ManualResetEvent(false);
-                var thread = new Thread(() =>
+                thread = new Thread(() =>
                 {
                     var game = new MoonGateGame();
                     Game = game;
@@ -62,21 +74,30 @@ namespace MoonGate.Tests
                 window = Control.FromHandle(Game.Window.Handle);
                 Until(() => window.IsHandleCreated && window.Visible, 60);
                 FieldInfo loading = typeof(MoonGateGame).GetField("loadingContentThread", BindingFlags.NonPublic | BindingFlags.Instance);
-                Until(() =>
+                Until(() => Invoke(() =>
                 {
-                    Bitmap shot = Screenshot();
                     if (loading.GetValue(Game) == null)
                         return true;
-                    if ((shot.GetPixel(0, 0).ToArgb() & 0xFFFFFF) == 0 && LoadingShot == null)
+                    // The last frame was drawn while loading, unless none has been drawn yet.
+                    Bitmap shot = Shot();
+                    if ((shot.GetPixel(0, 0).ToArgb() & 0xFFFFFF) == 0)
                         return false;
-                    if (LoadingShot == null)
-                        LoadingShot = shot;
-                    return false;
-                }, 300);
+                    LoadingShot = shot;
+                    return true;
+                }), 300);
                 Invoke(() => Game.Components.Add(counter = new FrameCounter(Game)));
                 Until(() => counter.Updates > 2, 60);
                 CuesAtStart = Invoke(() => Cues().FindAll(c => c.IsPlaying).ConvertAll(c => c.Name).ToArray());
             }
+        }
+
+        /// <summary>Exits the started game, as its window's close does, and waits for its loop to end.</summary>
+        public static void Stop()
+        {
+            if (Game == null)
+                return;
+            Invoke(() => Game.Exit());
+            thread.Join(30000);
         }
 
         /// <summary>The cues the game's sound manager holds.</summary>
@@ -143,23 +164,22 @@ namespace MoonGate.Tests
         /// <summary>The last frame the game drew, read back through ResolveBackBuffer.</summary>
         public static Bitmap Screenshot()
         {
-            return Invoke(() =>
-            {
-                GraphicsDevice device = Game.GraphicsDevice;
-                int w = device.PresentationParameters.BackBufferWidth, h = device.PresentationParameters.BackBufferHeight;
-                var texture = new ResolveTexture2D(device, w, h, 1, SurfaceFormat.Color);
-                device.ResolveBackBuffer(texture);
-                var pixels = new XColor[w * h];
-                texture.GetData(pixels);
-                var shot = new Bitmap(w, h);
-                for (int y = 0; y < h; y++)
-                    for (int x = 0; x < w; x++)
-                    {
-                        XColor c = pixels[x + y * w];
-                        shot.SetPixel(x, y, System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B));
-                    }
-                return shot;
-            });
+            return Invoke(() => Shot());
+        }
+
+        private static Bitmap Shot()
+        {
+            GraphicsDevice device = Game.GraphicsDevice;
+            int w = device.PresentationParameters.BackBufferWidth, h = device.PresentationParameters.BackBufferHeight;
+            var texture = new ResolveTexture2D(device, w, h, 1, SurfaceFormat.Color);
+            device.ResolveBackBuffer(texture);
+            var pixels = new XColor[w * h];
+            texture.GetData(pixels);
+            var shot = new Bitmap(w, h, PixelFormat.Format32bppArgb);
+            BitmapData data = shot.LockBits(new System.Drawing.Rectangle(0, 0, w, h), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+            Marshal.Copy(Array.ConvertAll(pixels, c => (int)c.PackedValue), 0, data.Scan0, pixels.Length);
+            shot.UnlockBits(data);
+            return shot;
         }
 
         /// <summary>Presses a button (1 left, 3 right) at a point of the window's client area, holding it for a few frames.</summary>
@@ -216,10 +236,76 @@ namespace MoonGate.Tests
             Xdotool("windowfocus --sync " + Invoke(() => window.Handle.ToInt64()));
         }
 
-        private static void Xdotool(string args)
+        public static string Xdotool(string args, string display = null)
         {
-            using (Process p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false }))
+            var info = new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true };
+            if (display != null)
+                info.EnvironmentVariables["DISPLAY"] = display;
+            using (Process p = Process.Start(info))
+            {
+                string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
+                return output;
+            }
+        }
+
+        /// <summary>A copy of the game's output folder (the program and its Content/) in a new temporary folder.</summary>
+        public static string CopyOfGame()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "moongate-" + Guid.NewGuid().ToString("N"));
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (string file in Directory.GetFiles(bin, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(dir, file.Substring(bin.Length).TrimStart('/'));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            return dir;
+        }
+
+        /// <summary>
+        /// Starts the game from the folder, as a player starts it, on an X display of its own, and
+        /// once the level has loaded presses the keys (xdotool names) one after another, again and
+        /// again, until it quits.
+        /// </summary>
+        public static void RunUntilQuit(string dir, params string[] keys)
+        {
+            // Xvfb picks a free display and writes its number once it is ready.
+            var server = new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1024x768x24 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process xvfb = Process.Start(server))
+            {
+                try
+                {
+                    string display = ":" + xvfb.StandardOutput.ReadLine().Trim();
+                    var info = new ProcessStartInfo("mono", "MoonGate.exe") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
+                    info.EnvironmentVariables["DISPLAY"] = display;
+                    using (Process game = Process.Start(info))
+                    {
+                        string line;
+                        while ((line = game.StandardOutput.ReadLine()) != null && !line.StartsWith("PropsManager.Init"))
+                        {
+                        }
+                        Thread.Sleep(2000);
+                        string window = Xdotool("search --onlyvisible --name .*", display).Split('\n')[0];
+                        for (int round = 0; round < 10 && !game.HasExited; round++)
+                            foreach (string key in keys)
+                            {
+                                Xdotool("windowfocus --sync " + window, display);
+                                Xdotool("keydown " + key, display);
+                                Thread.Sleep(150);
+                                Xdotool("keyup " + key, display);
+                                Thread.Sleep(150);
+                            }
+                        Assert.True(game.WaitForExit(30000), "the game did not quit");
+                        Assert.Equal(0, game.ExitCode);
+                        game.StandardOutput.ReadToEnd();
+                    }
+                }
+                finally
+                {
+                    Process.Start("kill", xvfb.Id.ToString()).WaitForExit();
+                }
+            }
         }
 
         private class FrameCounter : GameComponent

@@ -23,7 +23,9 @@ namespace MoonGate.editor
         private readonly GraphicsDeviceManager graphics;
         private KeyboardState currentKeyboardState;
 
-        private KeyboardState prevKeyboardState;
+        // The press of Left Control that opens the editor was the game's input handler's; it is
+        // not a new press here.
+        private KeyboardState prevKeyboardState = new KeyboardState(Keys.LeftControl);
 
         public MouseState currentMouseState;
         private MouseState prevMouseState;

@@ -97,7 +97,6 @@ namespace Microsoft.Xna.Framework
             Current = this;
             Content = new ContentManager(Services);
             Window = new GameWindow(Form);
-            Form.MouseWheel += (s, e) => Wheel += e.Delta;
             Form.GotFocus += (s, e) => active = true;
             Form.LostFocus += (s, e) => { active = false; lock (PressedKeys) PressedKeys.Clear(); };
             Form.FormClosed += (s, e) => exit = true;
@@ -225,12 +224,16 @@ namespace Microsoft.Xna.Framework
         }
 
         /// <summary>
-        /// Keeps the pressed keys from the key messages of every window of the game's thread (as XNA reads the
-        /// keyboard whichever of them has focus, e.g. the editor window).
+        /// Keeps the pressed keys and the wheel from the messages of every window of the game's thread (as XNA
+        /// reads them whichever of them has focus, e.g. the editor window).
         /// </summary>
         bool IMessageFilter.PreFilterMessage(ref Message m)
         {
-            const int KeyDown = 0x100, KeyUp = 0x101, SysKeyDown = 0x104, SysKeyUp = 0x105;
+            const int KeyDown = 0x100, KeyUp = 0x101, SysKeyDown = 0x104, SysKeyUp = 0x105, MouseWheel = 0x20A;
+            if (m.Msg == MouseWheel)
+            {
+                Wheel += (short)((m.WParam.ToInt64() >> 16) & 0xFFFF);
+            }
             if (m.Msg == KeyDown || m.Msg == KeyUp || m.Msg == SysKeyDown || m.Msg == SysKeyUp)
             {
                 var key = ToXna((Keys)(int)m.WParam & Keys.KeyCode);

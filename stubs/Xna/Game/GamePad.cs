@@ -6,7 +6,6 @@ namespace Microsoft.Xna.Framework.Input
         Back = 32,
         A = 4096,
         B = 8192,
-        X = 16384,
         Y = 32768
     }
 
@@ -14,9 +13,6 @@ namespace Microsoft.Xna.Framework.Input
     {
         public ButtonState A { get; }
         public ButtonState B { get; }
-        public ButtonState X { get; }
-        public ButtonState Y { get; }
-        public ButtonState Back { get; }
     }
 
     public struct GamePadTriggers

@@ -1,4 +1,4 @@
-// Stand-in for XNA 3.1: the keyboard as the game's window sees it (keys pressed while it has focus).
+// Stand-in for XNA 3.1: the keys pressed in the game thread's windows (the game window, the editor window).
 using System;
 using System.Linq;
 
@@ -7,25 +7,18 @@ namespace Microsoft.Xna.Framework.Input
     /// <summary>XNA's values: the Windows virtual-key codes.</summary>
     public enum Keys
     {
-        None = 0,
         Back = 8,
-        Tab = 9,
         Enter = 13,
         Escape = 27,
         Space = 32,
-        Left = 37,
         Up = 38,
-        Right = 39,
-        Down = 40,
         D0 = 48, D1, D2, D3, D4, D5, D6, D7, D8, D9,
         A = 65, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         NumPad0 = 96, NumPad1, NumPad2, NumPad3, NumPad4, NumPad5, NumPad6, NumPad7, NumPad8, NumPad9,
         LeftShift = 160,
         RightShift = 161,
         LeftControl = 162,
-        RightControl = 163,
         LeftAlt = 164,
-        RightAlt = 165,
         OemTilde = 192
     }
 
