@@ -277,14 +277,25 @@ namespace MoonGate.Tests
                 try
                 {
                     string display = ":" + xvfb.StandardOutput.ReadLine().Trim();
+                    Until(() => Xdotool("getmouselocation", display) != "", 30);
                     var info = new ProcessStartInfo("mono", "MoonGate.exe") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
                     info.EnvironmentVariables["DISPLAY"] = display;
-                    using (Process game = Process.Start(info))
+                    Process game;
+                    for (int attempt = 1; ; attempt++)
                     {
+                        game = Process.Start(info);
                         string line;
                         while ((line = game.StandardOutput.ReadLine()) != null && !line.StartsWith("PropsManager.Init"))
                         {
                         }
+                        if (line != null || attempt == 3)
+                            break;
+                        // Now and then, on a busy machine, Mono fails to open the new display: start it again.
+                        game.WaitForExit();
+                        game.Dispose();
+                    }
+                    using (game)
+                    {
                         Thread.Sleep(2000);
                         string window = Xdotool("search --onlyvisible --name .*", display).Split('\n')[0];
                         for (int round = 0; round < 10 && !game.HasExited; round++)
@@ -303,7 +314,9 @@ namespace MoonGate.Tests
                 }
                 finally
                 {
+                    // Ended gently so that it removes its socket before another server takes its display.
                     Process.Start("kill", xvfb.Id.ToString()).WaitForExit();
+                    xvfb.WaitForExit();
                 }
             }
         }
