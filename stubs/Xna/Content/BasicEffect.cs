@@ -15,8 +15,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public bool TextureEnabled { get; set; }
         public bool VertexColorEnabled { get; set; }
         public bool LightingEnabled { get; set; }
-        public Vector3 DiffuseColor { get; set; } = Vector3.One;
-        public float Alpha { get; set; } = 1f;
 
         public void EnableDefaultLighting()
         {

@@ -32,33 +32,16 @@ namespace Microsoft.Xna.Framework
             services.TryGetValue(type, out object provider);
             return provider;
         }
-
-        public void RemoveService(Type type)
-        {
-            services.Remove(type);
-        }
     }
 
     public class GameWindow
     {
-        private readonly Form form;
-
         internal GameWindow(Form form)
         {
-            this.form = form;
             Handle = form.Handle;
         }
 
         public IntPtr Handle { get; }
-
-        public Rectangle ClientBounds
-        {
-            get
-            {
-                var p = form.PointToScreen(System.Drawing.Point.Empty);
-                return new Rectangle(p.X, p.Y, form.ClientSize.Width, form.ClientSize.Height);
-            }
-        }
     }
 
     internal class GameForm : Form

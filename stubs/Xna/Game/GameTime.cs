@@ -11,16 +11,11 @@ namespace Microsoft.Xna.Framework
 
         public GameTime(TimeSpan totalRealTime, TimeSpan elapsedRealTime, TimeSpan totalGameTime, TimeSpan elapsedGameTime)
         {
-            TotalRealTime = totalRealTime;
-            ElapsedRealTime = elapsedRealTime;
             TotalGameTime = totalGameTime;
             ElapsedGameTime = elapsedGameTime;
         }
 
         public TimeSpan ElapsedGameTime { get; }
         public TimeSpan TotalGameTime { get; }
-        public TimeSpan ElapsedRealTime { get; }
-        public TimeSpan TotalRealTime { get; }
-        public bool IsRunningSlowly { get; }
     }
 }

@@ -56,11 +56,6 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             this.elements = (VertexElement[])elements.Clone();
         }
-
-        public VertexElement[] GetVertexElements()
-        {
-            return (VertexElement[])elements.Clone();
-        }
     }
 
     public enum VertexElementFormat { Single, Vector2, Vector3, Vector4, Color }

@@ -30,8 +30,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public Vector3 ToVector3() { return new Vector3(R / 255f, G / 255f, B / 255f); }
         public Vector4 ToVector4() { return new Vector4(R / 255f, G / 255f, B / 255f, A / 255f); }
 
-        public static Color TransparentBlack { get { return new Color(0, 0, 0, 0); } }
-        public static Color TransparentWhite { get { return new Color(255, 255, 255, 0); } }
         public static Color Black { get { return new Color(0, 0, 0); } }
         public static Color White { get { return new Color(255, 255, 255); } }
         public static Color WhiteSmoke { get { return new Color(245, 245, 245); } }

@@ -5,11 +5,8 @@ namespace Microsoft.Xna.Framework
     {
         public const float Pi = (float)System.Math.PI;
         public const float TwoPi = Pi * 2;
-        public const float PiOver2 = Pi / 2;
         public const float PiOver4 = Pi / 4;
 
-        public static float ToRadians(float degrees) { return degrees * (Pi / 180); }
-        public static float ToDegrees(float radians) { return radians * (180 / Pi); }
         public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * t; }
         public static float Max(float a, float b) { return a > b ? a : b; }

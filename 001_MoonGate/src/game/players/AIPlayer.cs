@@ -20,15 +20,8 @@ namespace Moongate.game.players
     	Queue<int> keys = new Queue<int>(200);
 		Queue<float> values = new Queue<float>(200);
         public AIPlayer(int id, string name, bool local_player, Color color,Vector2 dimension, Vector2 rdimension)
+            : base(id, name, local_player, color, dimension, rdimension)
         {
-            this.id = id;
-            local = local_player;
-            teamColor = color;
-            Name = name;
-            visibilityMap = new byte[(int)((dimension.X * rdimension.X) / 16), (int)((dimension.Y * rdimension.Y) / 16)];
-				terrainDimension = dimension;
-				terrainRenderDimension= rdimension;
-            size = (visibilityMap.GetUpperBound(0) / 2) + 1;
         }
         public void UpdateAI(GameTime time)
         {

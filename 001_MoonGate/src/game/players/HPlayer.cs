@@ -13,15 +13,8 @@ namespace Moongate.game.players
         public readonly List<GameObject> selectedUnits = new List<GameObject>();
 
         public HPlayer(int id, string name, bool local_player, Color color, Vector2 dimension, Vector2 rdimension)
+            : base(id, name, local_player, color, dimension, rdimension)
         {
-            this.id = id;
-            local = local_player;
-            teamColor = color;
-            Name = name;
-            visibilityMap = new byte[(int)((dimension.X * rdimension.X) / 16), (int)((dimension.Y * rdimension.Y) / 16)];
-            terrainDimension = dimension;
-            terrainRenderDimension = rdimension;
-            size = (visibilityMap.GetUpperBound(0) / 2) + 1;
         }
 
         /// <summary>How many units are selected.</summary>

@@ -278,8 +278,16 @@ namespace Moongate.game.players
         public List<VisibleObject> objectsOfInterest = new List<VisibleObject>(50);
         string name;
         #region ctor
-        protected Player()
+        protected Player(int id, string name, bool local_player, Color color, Vector2 dimension, Vector2 rdimension)
         {
+            this.id = id;
+            local = local_player;
+            teamColor = color;
+            Name = name;
+            visibilityMap = new byte[(int)((dimension.X * rdimension.X) / 16), (int)((dimension.Y * rdimension.Y) / 16)];
+            terrainDimension = dimension;
+            terrainRenderDimension = rdimension;
+            size = (visibilityMap.GetUpperBound(0) / 2) + 1;
         }
         #endregion
     }
