@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using MoonGate.components;
@@ -95,6 +96,27 @@ namespace MoonGate.Tests
             Vector4 weights = TestGame.Invoke(() => Terrain.GetQTree().Where(n => n.tp != null).SelectMany(n => n.tp.vertices)
                 .OrderBy(v => Vector3.DistanceSquared(v.Position, spot)).First().TexWeights);
             Assert.Equal(Vector4.UnitZ, weights);
+        }
+
+        /// <summary>A click held on the editor window paints nothing behind it; one in the game window paints again (issue 12).</summary>
+        [Fact]
+        public void AClickHeldOnTheEditorWindowPaintsNothingAndOneInTheGameWindowPaintsAgain()
+        {
+            Edit(EditorMode.TEXTURE_PAINT);
+            TestGame.Invoke(() => Control<ComboBox>("texture").SelectedIndex = 3);
+            Func<Vector4[]> weights = () => TestGame.Invoke(() => Terrain.GetQTree().Where(n => n.tp != null)
+                .SelectMany(n => n.tp.vertices).Select(v => v.TexWeights).ToArray());
+            Vector4[] before = weights();
+            // The editor window's "Units" label, with ground of the game window behind it.
+            System.Drawing.Point label = TestGame.Invoke(() => System.Windows.Forms.Control.FromHandle(TestGame.Game.Window.Handle)
+                .PointToClient(Editor.Form.Controls[10].PointToScreen(new System.Drawing.Point(100, 10))));
+            Assert.True(Ground(label.X, label.Y).X > -9999);
+
+            TestGame.Click(label.X, label.Y, 1);
+            Assert.Equal(before, weights());
+            TestGame.Click(X, Y, 1);
+            Leave();
+            Assert.NotEqual(before, weights());
         }
 
         [Fact]
@@ -200,6 +222,42 @@ namespace MoonGate.Tests
             TestGame.RunUntilQuit(dir, "Escape");
             Assert.Equal(savedPaint, File.ReadAllText(paint));
             Assert.Equal(savedMap, File.ReadAllText(map));
+            Directory.Delete(dir, true);
+        }
+
+        /// <summary>
+        /// Once the editor window has been clicked, a click in the game window gives it back the
+        /// focus, so Escape saves and quits (issue 12).
+        /// </summary>
+        [Fact]
+        public void EscapeAfterTheEditorWindowWasClickedSavesOnceTheGameWindowIsClicked()
+        {
+            string dir = TestGame.CopyOfGame();
+            string output = TestGame.RunUntilQuit(dir, display =>
+            {
+                Action<string, string> hold = (press, release) =>
+                {
+                    TestGame.Xdotool(press, display);
+                    Thread.Sleep(150);
+                    TestGame.Xdotool(release, display);
+                    Thread.Sleep(500);
+                };
+                Action<string> key = name => hold("keydown " + name, "keyup " + name);
+                Action<int, int> click = (x, y) => hold("mousemove --sync " + x + " " + y + " mousedown 1", "mouseup 1");
+                // The game window's client area starts at (22, 22), the 220 wide editor window's at (44, 44).
+                key("Control_L");
+                click(150, 81);
+                key("Down");
+                click(600, 300);
+                key("Control_L");
+                click(600, 300);
+            }, "Escape");
+
+            Assert.True(File.Exists(Path.Combine(dir, "Content/maps/test/terrainTex.dat")));
+            var map = new MapDefinition();
+            IOManager.LoadFile(Path.Combine(dir, "Content/maps/test/map.dat"), ref map);
+            Assert.Equal(2, map.players.Count);
+            Assert.Contains("Settings Update", output);
             Directory.Delete(dir, true);
         }
     }

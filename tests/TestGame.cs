@@ -266,9 +266,15 @@ namespace MoonGate.Tests
         /// <summary>
         /// Starts the game from the folder, as a player starts it, on an X display of its own, and
         /// once the level has loaded presses the keys (xdotool names) one after another, again and
-        /// again, until it quits.
+        /// again, until it quits. Returns what it printed after the level had loaded.
         /// </summary>
-        public static void RunUntilQuit(string dir, params string[] keys)
+        public static string RunUntilQuit(string dir, params string[] keys)
+        {
+            return RunUntilQuit(dir, null, keys);
+        }
+
+        /// <summary>As above, with first given the game's display before the keys are pressed.</summary>
+        public static string RunUntilQuit(string dir, Action<string> first, params string[] keys)
         {
             // Xvfb picks a free display and writes its number once it is ready.
             var server = new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1024x768x24 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true };
@@ -297,6 +303,7 @@ namespace MoonGate.Tests
                     using (game)
                     {
                         Thread.Sleep(2000);
+                        first?.Invoke(display);
                         string window = Xdotool("search --onlyvisible --name .*", display).Split('\n')[0];
                         for (int round = 0; round < 10 && !game.HasExited; round++)
                             foreach (string key in keys)
@@ -309,7 +316,7 @@ namespace MoonGate.Tests
                             }
                         Assert.True(game.WaitForExit(30000), "the game did not quit");
                         Assert.Equal(0, game.ExitCode);
-                        game.StandardOutput.ReadToEnd();
+                        return game.StandardOutput.ReadToEnd();
                     }
                 }
                 finally

@@ -35,8 +35,6 @@ namespace Moongate.editor
         {
             Text = "Editor";
             ClientSize = new System.Drawing.Size(220, 560);
-            Activated += delegate { FormActivated = true; };
-            Deactivate += delegate { FormActivated = false; };
 
             // Only the modes the editor's input handler acts on are offered.
             modes.Items.AddRange(new object[] { EditorMode.TEXTURE_PAINT, EditorMode.TERRAIN_ELEVATE, EditorMode.EVIRO_PLACEMENT, EditorMode.UNIT_PLACEMENT });
@@ -73,7 +71,10 @@ namespace Moongate.editor
         }
 
         /// <summary>True while the form has the focus.</summary>
-        public bool FormActivated { get; private set; }
+        public bool FormActivated
+        {
+            get { return ContainsFocus; }
+        }
 
         public int BrushSize
         {

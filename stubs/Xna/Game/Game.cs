@@ -206,13 +206,25 @@ namespace Microsoft.Xna.Framework
             Form.Dispose();
         }
 
+        /// <summary>The left, right and middle buttons' press and double-click messages.</summary>
+        private static readonly int[] ButtonDowns = { 0x201, 0x203, 0x204, 0x206, 0x207, 0x209 };
+
         /// <summary>
         /// Keeps the pressed keys and the wheel from the messages of every window of the game's thread (as XNA
-        /// reads them whichever of them has focus, e.g. the editor window).
+        /// reads them whichever of them has focus, e.g. the editor window). A pressed mouse button gives the
+        /// focus to the window clicked, as a window manager does (there is none under Xvfb).
         /// </summary>
         bool IMessageFilter.PreFilterMessage(ref Message m)
         {
             const int KeyDown = 0x100, KeyUp = 0x101, SysKeyDown = 0x104, SysKeyUp = 0x105, MouseWheel = 0x20A;
+            if (Array.IndexOf(ButtonDowns, m.Msg) >= 0)
+            {
+                Form form = Control.FromHandle(m.HWnd)?.FindForm();
+                if (form != null && !form.ContainsFocus)
+                {
+                    form.Focus();
+                }
+            }
             if (m.Msg == MouseWheel)
             {
                 Wheel += (short)((m.WParam.ToInt64() >> 16) & 0xFFFF);
