@@ -67,7 +67,7 @@ namespace MoonGate.Tests
         public void TheTerrainBuildsFromTheHeightMapAndAnswersHeightNormalPickAndCollision()
         {
             TestGame.Start();
-            // The map's heights are its red channel scaled to 0..30 by the range, times the 2-unit spacing;
+            // The map's heights are its red channel less its lowest, scaled to 0..30 by the range, times the 2-unit spacing;
             // world (X, Z) reads map pixel (column (Z + 256) / 2, row (X + 256) / 2).
             var map = new Bitmap("Content/maps/test/heightMap.png");
             int[] reds = Enumerable.Range(0, 256 * 256).Select(i => (int)map.GetPixel(i % 256, i / 256).R).ToArray();
@@ -79,7 +79,7 @@ namespace MoonGate.Tests
                     foreach (int z in new[] { -180, 8, 20, 96 })
                     {
                         float ground = Terrain.GetHeightAt(new Vector2(x, z));
-                        Assert.Equal(map.GetPixel((z + 256) / 2, (x + 256) / 2).R * scale, ground, 3);
+                        Assert.Equal((map.GetPixel((z + 256) / 2, (x + 256) / 2).R - reds.Min()) * scale, ground, 3);
 
                         Vector3 normal = Terrain.GetNormaltAt(new Vector3(x, ground, z));
                         Assert.Equal(1, normal.Length(), 3);

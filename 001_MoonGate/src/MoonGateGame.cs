@@ -114,11 +114,8 @@ namespace MoonGate
                     Exiting += delegate(object sender, EventArgs e)
                     {
                         // This handler is added inside the thread, so it is only hooked up once
-                        // loading has started.
-                        if (loadingContentThread != null)
-                        {
-                            loadingContentThread.Abort();
-                        }
+                        // loading has started. The field is read once, as the thread may clear it.
+                        loadingContentThread?.Abort();
                     };
 
                     gameManager.LoadContent();

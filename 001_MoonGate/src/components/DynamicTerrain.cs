@@ -254,10 +254,10 @@ namespace MoonGate.components
             float LeftRighPositionOf = (positionOnHeightmap.X / newWidthR) + myWidth / 2;
             int Left = (int)LeftRighPositionOf;
             int Right = Left + 1;
-            // At the last column Right collapses onto Left. The divisor below then becomes 0 and
-            // Percent_Right becomes NaN or infinity. The Left/Top values themselves are never
-            // clamped, so a position outside the map throws.
-            if (!(Right < myHeightData.GetUpperBound(0))) Right--;
+            // Past the last column both step back one, so the last cell is blended toward its
+            // own far edge. The Left/Top values are not clamped below, so a position outside the
+            // map throws.
+            if (!(Right <= myHeightData.GetUpperBound(0))) { Left--; Right--; }
 
             // Calc percent
             float Percent_Right = (LeftRighPositionOf - Left) / ((float)Right - (float)Left);
@@ -266,7 +266,7 @@ namespace MoonGate.components
             float TopBottomPositionOf = (positionOnHeightmap.Z / newHeightR) + myHeight / 2;
             int Top = (int)TopBottomPositionOf;
             int Bottom = Top + 1;
-            if (!(Bottom < myHeightData.GetUpperBound(1))) Bottom--;
+            if (!(Bottom <= myHeightData.GetUpperBound(1))) { Top--; Bottom--; }
 
             // Calc percent
             float Percent_Bottom = (TopBottomPositionOf - Top) / ((float)Bottom - (float)Top);
@@ -429,11 +429,11 @@ namespace MoonGate.components
             {
                 for (int j = 0; j < myHeight * newHeightR; j++)
                 {
-                    int x2 = i - myWidth;
-                    int y2 = j - myHeight;
+                    int x2 = i - myWidth * newWidthR / 2;
+                    int y2 = j - myHeight * newHeightR / 2;
                     float heightUp = GetHeightAt(new Vector2(x2, y2));
-                    int normx = (i - myWidth) / newWidthR + myWidth / 2;
-                    int normy = (j - myHeight) / newHeightR + myHeight / 2;
+                    int normx = x2 / newWidthR + myWidth / 2;
+                    int normy = y2 / newHeightR + myHeight / 2;
 
                     Vector3 currentPos = new Vector3(x2, heightUp, y2);
                     Vector3 newPos1 = new Vector3(currentPos.X, currentPos.Y, currentPos.Z);
@@ -485,11 +485,9 @@ namespace MoonGate.components
             {
                 for (int j = 0; j < myHeight * newHeightR; j += divisiony)
                 {
-                    x = i - myWidth;
-                    // Both axes are offset by myWidth, so the world position only lines up with
-                    // the X axis on square maps. The same pattern recurs in the debug and
-                    // bounding-box loops.
-                    y = j - myWidth;
+                    // Grid steps start at the world's low corner, half the world size below 0.
+                    x = i - myWidth * newWidthR / 2;
+                    y = j - myHeight * newHeightR / 2;
 
                     float closeTo = GetHeightAt(new Vector2(x, y));
                     float averageHeight = 0;
@@ -572,8 +570,8 @@ namespace MoonGate.components
                 {
                     for (int j = 0; j < myHeight * newHeightR; j += divisiony)
                     {
-                        x = i - myWidth;
-                        y = j - myWidth;
+                        x = i - myWidth * newWidthR / 2;
+                        y = j - myHeight * newHeightR / 2;
 
                         float minheight = 0;
                         float maxheight = 0;
@@ -607,8 +605,8 @@ namespace MoonGate.components
             {
                 for (int j = 0; j < myHeight * newHeightR; j += divisiony)
                 {
-                    x = i - myWidth;
-                    y = j - myWidth;
+                    x = i - myWidth * newWidthR / 2;
+                    y = j - myHeight * newHeightR / 2;
 
                     // min and max start at 0, so every box spans height 0 even when all the
                     // terrain is above or below it.
@@ -958,10 +956,9 @@ namespace MoonGate.components
                                     temp, 
                                     1);
 
-                                // Removing while counting up skips the element that slides into
-                                // slot i. Two overlapping objects hit by the same ray are not both
-                                // removed in one call.
-                                qTree[index].envObjects.RemoveAt(i);
+                                // i steps back so the element that slides into slot i is tested
+                                // too. Two overlapping objects hit by the same ray are both removed.
+                                qTree[index].envObjects.RemoveAt(i--);
                             }
                         }
                     }
@@ -1045,12 +1042,12 @@ namespace MoonGate.components
         // Helper method for building qTree
         private BoundingBox BuildTerrainBox(Vector2 start, Vector2 end)
         {
-            // Grid coordinates are turned into world space with the same -myWidth/-myHeight offset
-            // used by the build loops above.
-            float startx = start.X * newWidthR - myWidth;
-            float starty = start.Y * newHeightR - myHeight;
-            float endx = end.X * newWidthR - myWidth;
-            float endy = end.Y * newHeightR - myHeight;
+            // Grid coordinates are turned into world space with the same half-world offset used
+            // by the build loops above.
+            float startx = start.X * newWidthR - myWidth * newWidthR / 2;
+            float starty = start.Y * newHeightR - myHeight * newHeightR / 2;
+            float endx = end.X * newWidthR - myWidth * newWidthR / 2;
+            float endy = end.Y * newHeightR - myHeight * newHeightR / 2;
 
             float minheight = 0;
             float maxheight = 0;
@@ -1229,11 +1226,10 @@ namespace MoonGate.components
             for (int x = 0; x < myWidth; x++)
                 for (int y = 0; y < myHeight; y++)
                 {
-                    // Heights are divided by the range (max - min), but min is not subtracted
-                    // first. A value of 200 in a 50..250 map becomes 200/200*30 = 30, and the
-                    // lowest point keeps a nonzero height. A completely flat map makes the range
-                    // zero and every height becomes infinity or NaN.
-                    myHeightData[x, y] = ((myHeightData[x, y] / (maximumHeight - minimumHeight)) * scale);
+                    // Heights are shifted by min and divided by the range (max - min). A value of
+                    // 200 in a 50..250 map becomes 150/200*30 = 22.5, and the lowest point is 0. A
+                    // completely flat map makes the range zero and every height becomes NaN.
+                    myHeightData[x, y] = (((myHeightData[x, y] - minimumHeight) / (maximumHeight - minimumHeight)) * scale);
                 }
 
             

@@ -32,6 +32,7 @@ namespace MoonGate.components
         private int scrollStore;
         private int scrollVal;
         private bool shake;
+        private Vector3 shakeOffset;
         private float shakeTime;
 
         private Matrix view;
@@ -246,26 +247,31 @@ namespace MoonGate.components
             boundingFrustum = new BoundingFrustum(view*projection);
 
             // Shake is applied after the view has been built, so each offset appears in the next
-            // frame and adds up over the shake, since the position is never restored.
+            // frame. The last frame's offset is taken back first, so the offsets don't add up, and
+            // the camera is back on its spot when the shake ends.
             if (shake)
             {
+                cameraPosition -= shakeOffset;
+                shakeOffset = Vector3.Zero;
                 int rnd = MathUtils.RandomNumber(0, intensity);
                 if (rnd%2 == 0)
-                    cameraPosition.X += MathUtils.RandomNumber(0, intensity);
+                    shakeOffset.X += MathUtils.RandomNumber(0, intensity);
                 else
-                    cameraPosition.X -= MathUtils.RandomNumber(0, intensity);
+                    shakeOffset.X -= MathUtils.RandomNumber(0, intensity);
 
                 rnd = MathUtils.RandomNumber(0, intensity);
                 if (rnd%2 == 0)
-                    cameraPosition.Z += MathUtils.RandomNumber(0, intensity);
+                    shakeOffset.Z += MathUtils.RandomNumber(0, intensity);
                 else
-                    cameraPosition.Z -= MathUtils.RandomNumber(0, intensity);
+                    shakeOffset.Z -= MathUtils.RandomNumber(0, intensity);
 
                 shakeTime -= (float) gameTime.ElapsedGameTime.TotalSeconds;
                 if (shakeTime <= 0f)
                 {
                     shake = false;
+                    shakeOffset = Vector3.Zero;
                 }
+                cameraPosition += shakeOffset;
             }
             base.Update(gameTime);
         }

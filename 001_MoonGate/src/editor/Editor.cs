@@ -161,9 +161,6 @@ namespace MoonGate.editor
         }
         public static void SaveMap()
         {
-            // The old map file is deleted before the new one is written, so if a later step
-            // throws, no map file is left at Settings.pathMap.
-            IOManager.DeleteFile(Settings.pathMap);
             //Save enviroobjects to file
             MapDefinition mapDef = new MapDefinition();
             List<IOManager.SerialEnviro> props = new List<IOManager.SerialEnviro>();
@@ -200,7 +197,7 @@ namespace MoonGate.editor
                 unit = new MapPlayerObject();
                 // Each created object's text must read "playerId/gid/x/y/rot"; a missing field
                 // throws IndexOutOfRange, and a non-numeric one throws FormatException before
-                // anything is saved. Example: "1/tank/10.5/20/90" gives pid 1, pos (10.5, 20), rot
+                // anything is saved, and the old map file is kept. Example: "1/tank/10.5/20/90" gives pid 1, pos (10.5, 20), rot
                 // 90.
                 split = o.ToString().Split('/');
                 unit.pid = int.Parse(split[0]);             //PlayerID
@@ -216,7 +213,8 @@ namespace MoonGate.editor
             mapDef.objects = units;
             mapDef.props = props;
             
-            //save it
+            //save it, once every step above has worked
+            IOManager.DeleteFile(Settings.pathMap);
             IOManager.SaveFile(Settings.pathMap, mapDef);
         }
     }

@@ -93,18 +93,17 @@ namespace MoonGate.networking
 
         /// <summary>
         /// Nothing is sent unless gamer is null, and then it goes to every gamer as a broadcast.
-        /// The message is written once and the writer is emptied by the first SendData.
+        /// Each SendData empties the writer, so the message is written for each local player.
         /// </summary>
         public static void SendPackets(NetworkSession networkSession, NetworkGamer gamer, string msg)
         {
             if (gamer == null)
             {
-                // Write the message
-                packetWriter.Write(msg);
-
                 // Send it from every local player
                 foreach (LocalNetworkGamer localGamer in networkSession.LocalGamers)
                 {
+                    // Write the message
+                    packetWriter.Write(msg);
                     // ReliableInOrder keeps the turn signals in the order they were sent.
                     localGamer.SendData(packetWriter, SendDataOptions.ReliableInOrder);
                 }

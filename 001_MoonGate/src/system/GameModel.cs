@@ -217,9 +217,11 @@ namespace MoonGate.system
                         * Matrix.CreateRotationY(rot.Y)
                         * Matrix.CreateRotationX(rot.X);
                 
-                bones[index].Transform = helperIdent * bonesTransforms[index] * world;
+                // As in Draw: the bone's own offset, then its parents, then the object's world.
+                bones[index].Transform = helperIdent * bonesTransforms[index];
+                model.CopyAbsoluteBoneTransformsTo(transforms);
 
-                return bones[index].Transform.Translation;
+                return (transforms[bones[index].Index] * world).Translation;
             }
             // This is reached when GetBTI yields no turret bone.
             throw new Exception("pokus o ziskanie kosti neuspesny, ocakava sa ze getBti doda b_turret01");

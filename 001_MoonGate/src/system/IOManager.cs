@@ -51,7 +51,7 @@ namespace MoonGate.system
         public static void Init()
         {
             // This loop blocks the calling thread until the player picks a connected storage
-            // device. If the pick fails or the device is disconnected, it keeps spinning.
+            // device. If the pick is cancelled or the device is disconnected, it asks again.
             while (true)
             {
                 // If no one is currently selecting a storage device,
@@ -69,10 +69,11 @@ namespace MoonGate.system
                 {
                     device = Guide.EndShowStorageDeviceSelector(result);
 
-                    // If the device is disconnected, the loop keeps going. GameSaveRequested stays
-                    // true, though, so the selector is not shown again.
-                    if (device.IsConnected)
+                    // A cancelled pick gives no device. Without a connected one the selector is
+                    // shown again.
+                    if (device != null && device.IsConnected)
                         break;
+                    GameSaveRequested = false;
                 }
             }
         }
@@ -165,33 +166,30 @@ namespace MoonGate.system
         // Methods corresponding to the heightmaps files
         public static void LoadFile(string name, ref byte[][] array)
         {
-            // Open a storage container.
-            StorageContainer container = device.OpenContainer(storageName);
-
-            // Get the path of the save game.
-            string filename = Path.Combine(container.Path, name);
-
-            // If the file is missing, the method returns and leaves the caller's array as it was.
-            // Note that the container is not disposed on this path.
-            if (!File.Exists(filename))
+            // Open a storage container; it is disposed on every path out.
+            using (StorageContainer container = device.OpenContainer(storageName))
             {
-                return;
+                // Get the path of the save game.
+                string filename = Path.Combine(container.Path, name);
+
+                // If the file is missing, the method returns and leaves the caller's array as it was.
+                if (!File.Exists(filename))
+                {
+                    return;
+                }
+
+                // Open the file; it is closed even when the data can't be read.
+                using (FileStream stream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read))
+                {
+                    // Create the XML serializer.
+                    XmlSerializer serializer = new XmlSerializer(typeof(JaggedByte));
+
+                    // Deserialize the data from the file.
+                    JaggedByte jb = (JaggedByte)serializer.Deserialize(stream);
+                    // The caller's reference is replaced with the newly read array, not filled in place.
+                    array = jb.hcosts;
+                }
             }
-
-            // Open the file.
-            FileStream stream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read);
-
-            // Create the XML serializer.
-            XmlSerializer serializer = new XmlSerializer(typeof(JaggedByte));
-
-            // Deserialize the data from the file, and then close the stream.
-            JaggedByte jb = (JaggedByte)serializer.Deserialize(stream);
-            // The caller's reference is replaced with the newly read array, not filled in place.
-            array = jb.hcosts;
-            stream.Close();
-
-            // Dispose the container.
-            container.Dispose();
         }
 
         // Methods corresponding to the common data files
@@ -204,14 +202,15 @@ namespace MoonGate.system
                 return;
             }
 
-            // Open the file, allowing for reading
-            FileStream stream = File.Open(name, FileMode.Open, FileAccess.Read);
-            XmlSerializer serializer = new XmlSerializer(typeof(JaggedColor));
+            // Open the file, allowing for reading; it is closed even when the data can't be read
+            using (FileStream stream = File.Open(name, FileMode.Open, FileAccess.Read))
+            {
+                XmlSerializer serializer = new XmlSerializer(typeof(JaggedColor));
 
-            // Read the data and close the stream
-            JaggedColor jc = (JaggedColor)serializer.Deserialize(stream);
-            array = jc.colors;
-            stream.Close();
+                // Read the data
+                JaggedColor jc = (JaggedColor)serializer.Deserialize(stream);
+                array = jc.colors;
+            }
         }
 
         public static void LoadFile(string name, ref MapDefinition map)
@@ -222,13 +221,14 @@ namespace MoonGate.system
                 return;
             }
 
-            // Open the file, allowing for reading
-            FileStream stream = File.Open(name, FileMode.OpenOrCreate, FileAccess.Read);
-            XmlSerializer serializer = new XmlSerializer(typeof(MapDefinition));
+            // Open the file, allowing for reading; it is closed even when the data can't be read
+            using (FileStream stream = File.Open(name, FileMode.OpenOrCreate, FileAccess.Read))
+            {
+                XmlSerializer serializer = new XmlSerializer(typeof(MapDefinition));
 
-            // Read the data and close the stream
-            map = (MapDefinition)serializer.Deserialize(stream);
-            stream.Close();
+                // Read the data
+                map = (MapDefinition)serializer.Deserialize(stream);
+            }
         }
 
         /// <summary>
@@ -241,13 +241,14 @@ namespace MoonGate.system
                 return;
             }
 
-            // Open the file, allowing for reading
-            FileStream stream = File.Open(name, FileMode.OpenOrCreate, FileAccess.Read);
-            XmlSerializer serializer = new XmlSerializer(typeof(GameModels));
+            // Open the file, allowing for reading; it is closed even when the data can't be read
+            using (FileStream stream = File.Open(name, FileMode.OpenOrCreate, FileAccess.Read))
+            {
+                XmlSerializer serializer = new XmlSerializer(typeof(GameModels));
 
-            // Read the data and close the stream
-            game = (GameModels)serializer.Deserialize(stream);
-            stream.Close();
+                // Read the data
+                game = (GameModels)serializer.Deserialize(stream);
+            }
         }
 
         public static void DeleteFile(string name)

@@ -50,14 +50,14 @@ namespace MoonGate.system
 
         static void Load(ModelInfo info)
         {
-            if (!models.ContainsKey(info.path))
+            // The dictionary key is the upper-cased file name after the last '/', e.g.
+            // "units/Tank" gives "TANK". Game objects must use this form as their Gid or gmID.
+            string fname = info.path.Remove(0, info.path.LastIndexOf('/') + 1).ToUpper();
+            if (!models.ContainsKey(fname))
             {
                 // Assets are loaded by the upper-cased path.
                 Microsoft.Xna.Framework.Graphics.Model model = MGResources.CreateModel(info.path.ToUpper());
                 GameModel gm = new GameModel(model, info.bs, info.bones, info.HBoffset, info.starTemplate);
-                // The dictionary key is the upper-cased file name after the last '/', e.g.
-                // "units/Tank" gives "TANK". Game objects must use this form as their Gid or gmID.
-                string fname = info.path.Remove(0, info.path.LastIndexOf('/') + 1).ToUpper();
                 // Remap runs after the GameModel constructor, whose GetTextures reads each part's
                 // texture while its effect is still a BasicEffect.
                 Remap(model, info.method);

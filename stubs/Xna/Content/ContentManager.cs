@@ -49,6 +49,14 @@ namespace Microsoft.Xna.Framework.Content
             return (T)asset;
         }
 
+        /// <summary>Disposes every asset loaded so far and forgets it, so the next Load reads the file again.</summary>
+        public virtual void Unload()
+        {
+            foreach (object asset in loaded.Values)
+                (asset as IDisposable)?.Dispose();
+            loaded.Clear();
+        }
+
         object Read(Type type, string path, string assetName)
         {
             if (type == typeof(Texture2D))

@@ -188,7 +188,7 @@ namespace MoonGate.game.input
             //Left Button Up
             else if (currentMouseState.LeftButton == ButtonState.Released && prevMouseState.LeftButton == ButtonState.Pressed)
             {
-                // Releasing over the minimap skips selection and leaves the drag state as it is.
+                // Releasing over the minimap skips selection; the drag ends either way.
                 if (selectionBox && !gui.MiniMapClicked(currentMouseState.X, currentMouseState.Y))
                 {
                     // The box area in square pixels decides drag versus click. For example, 20 x 6
@@ -205,11 +205,11 @@ namespace MoonGate.game.input
                         sw.Stop();
                         Console.WriteLine("SelectSingleUnit(...) : {0}", sw.Elapsed);
                     }
-
-                    gui.selectionbox = selectionBox = false;
-                    // Back to a negative value so the next held frame sets a new anchor.
-                    startDrag.X = startDrag.Y = -9999;
                 }
+
+                gui.selectionbox = selectionBox = false;
+                // Back to a negative value so the next held frame sets a new anchor.
+                startDrag.X = startDrag.Y = -9999;
             }
             //Right Button Down
 
@@ -285,7 +285,12 @@ namespace MoonGate.game.input
                 CMDGateway.players[CMDGateway.players[CMDGateway.hpref].objectsOfInterest[i].player]
                     .Assets.TryGetValue(CMDGateway.players[CMDGateway.hpref].objectsOfInterest[i].assetKey, out go);
 
+                // An object whose asset is gone, or whose model has no collision box, can't be hit.
+                if (go == null)
+                    continue;
                 RenderManager.models.TryGetValue(go.Gid, out gm);
+                if (gm.CollisionBox == null)
+                    continue;
 
                 // The model's box is offset by position only and is not rotated with the object.
                 cb.min = go.Pos + gm.CollisionBox.min;
@@ -381,7 +386,7 @@ namespace MoonGate.game.input
                 {
                     // The offset depends on the list index modulo 8, so index 8 gets the same
                     // offset as index 0. With a click at (100, 50), unit 0 goes to (108, 50), unit
-                    // 1 to (92, 50) and unit 5 to (92, 42).
+                    // 1 to (92, 50), unit 5 to (92, 42) and unit 6 to (108, 42).
                     switch (i % 8)
                     {
                         case 0:
@@ -416,12 +421,12 @@ namespace MoonGate.game.input
                             }
                         case 6:
                             {
-                                movcom[i].dst += new Vector2(0, 8);
+                                movcom[i].dst += new Vector2(8, -8);
                                 break;
                             }
                         case 7:
                             {
-                                movcom[i].dst -= new Vector2(8, 0);
+                                movcom[i].dst -= new Vector2(8, -8);
                                 break;
                             }
                     }

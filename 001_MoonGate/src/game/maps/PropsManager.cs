@@ -99,7 +99,7 @@ namespace Moongate.game.maps
                     for (var iy = 0; iy < (tSize_y * render_y); iy += aStarDiv2)
                     {
                         x = (int)(ix - tSize_x);
-                        y = (int)(iy - tSize_x);
+                        y = (int)(iy - tSize_y);
 
                         height = dynter.GetHeightAt(new Vector2(x, y));
 

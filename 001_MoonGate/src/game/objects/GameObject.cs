@@ -94,6 +94,7 @@ namespace Moongate.game.objects
 		/// </summary>
 		public void SetTarget(int ID){
 			targetID = ID;
+			enemyPlayerID = -1;
 			for (int i = 0; i < CMDGateway.players.Count; i++) {
 				if(CMDGateway.players[i].Assets.ContainsKey(ID)){
 					enemyPlayerID = i;

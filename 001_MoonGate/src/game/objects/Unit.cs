@@ -120,10 +120,10 @@ namespace Moongate.game.objects
 					int d = 0;
 					int dfactor = 1;
 					// Chasing a target whose cell may be blocked: step the goal cell outward in a
-					// square spiral (+x, +z, -x, -z with a growing step) until a path is found.
-					// The loop has no other exit.
+					// square spiral (+x, +z, -x, -z with a growing step) until a path is found, or
+					// the goal cell leaves the path grid.
 					if (targetID != -1 && enemyPlayerID != -1) {
-						while (true) {
+						while (esx >= 0 && esz >= 0 && esx < CMDGateway.pathMap.Length && esz < CMDGateway.pathMap[esx].Length) {
 							if(Moongate.system.pathfinder.PathFindManager.FindPath(new Point(ssx, ssz), new Point(esx, esz),
 							                   positionCurrent, mc.dst, ref curveX, ref curveY, ref time, ref totalTime)){
 								movingStatus=MovingType.PathSmooth;
@@ -151,6 +151,7 @@ namespace Moongate.game.objects
 							}
 							d++;
 						}
+						if(movingStatus==MovingType.None&&ocat == ObjectCategory.GROUND) Moongate.system.pathfinder.PathFindManager.RegisterPathChange(position, gid, 0);
 					}else{
 						if (PathFindManager.FindPath(new Point(ssx, ssz), new Point(esx, esz),
 		                   positionCurrent, mc.dst, ref curveX, ref curveY, ref time, ref totalTime))

@@ -62,9 +62,9 @@ namespace Moongate.game.players
             int i, j;
 
             // no intersection?
-            if (Math.Abs(oldX - newX) >= r && Math.Abs(oldY - newY) >= r)
+            if (Math.Abs(oldX - newX) >= r || Math.Abs(oldY - newY) >= r)
             {
-                // When the squares are at least r apart on both axes, the whole old square is
+                // When the squares are at least r apart on either axis, the whole old square is
                 // removed and a whole new one is added.
                 for (i = xStartOld; i < xStartOld + r; ++i)
                     for (j = yStartOld; j < yStartOld + r; ++j)
@@ -75,8 +75,8 @@ namespace Moongate.game.players
                             visibilityMap[j, i]--;
                     }
 
-                xStartOld = newX - r / 2 - 1;
-                yStartOld = newY - r / 2 - 1;
+                xStartOld = newX - r / 2;
+                yStartOld = newY - r / 2;
                 for (i = xStartOld; i < xStartOld + r; ++i)
                     for (j = yStartOld; j < yStartOld + r; ++j)
                     {
@@ -215,14 +215,14 @@ namespace Moongate.game.players
             yStart = (int)MathHelper.Max(0, yStart);
 
             // One r serves both axes, so shrinking it for the x edge or the y edge narrows the
-            // square on both axes.
+            // square on both axes. A start past the edge leaves no square at all.
             if (xStart + r > visibilityMap.GetUpperBound(0) - 1)
             {
-                r = (byte)(visibilityMap.GetUpperBound(0) - 1 - xStart);
+                r = (byte)MathHelper.Max(0, visibilityMap.GetUpperBound(0) - 1 - xStart);
             }
             if (yStart + r > visibilityMap.GetUpperBound(0) - 1)
             {
-                r = (byte)(visibilityMap.GetUpperBound(0) - 1 - yStart);
+                r = (byte)MathHelper.Max(0, visibilityMap.GetUpperBound(0) - 1 - yStart);
             }
 
             for (int y = xStart; y < xStart + r; ++y)

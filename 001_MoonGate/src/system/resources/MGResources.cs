@@ -128,7 +128,8 @@ namespace MoonGate.system.resources
             effects.Clear();
             models.Clear();
             fonts.Clear();
-         
+            // The content manager lets go of what it loaded too, so it loads anew.
+            content.Unload();
         }
     }
 }

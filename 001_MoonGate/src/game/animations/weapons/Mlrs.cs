@@ -120,16 +120,22 @@ namespace MoonGate.game.animations.weapons
                 if (updateHold > 1.0f) // co jakis czas 
                 {
                     updateHold -= 1;
+                    // Firing waits until the launcher is fully UP, and no search without a
+                    // target fires.
                     if (FindTarget(objectsOfInterest))
                     {
                         if (status != eMLRS.UP)
+                        {
                             status = eMLRS.MOVING_UP;
+                            return;
+                        }
                     }
                     else
                     {
                         if (status == eMLRS.DOWN)
                             return;
                         status = eMLRS.MOVING_DOWN;
+                        return;
                     }
                 }
                 else

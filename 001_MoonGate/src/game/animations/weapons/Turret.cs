@@ -103,9 +103,9 @@ namespace MoonGate.game.animations.weapons
                 }
             }
 
-            // A direction of exactly 0.0 means there is no target. Because of that, a real target
-            // lying exactly along +Z is treated the same as having none.
-            if (this.direction == 0.0)
+            // Without a target the turret turns back to rest; a target lying exactly along +Z
+            // (direction 0.0) is aimed at like any other.
+            if (this.target == null)
             {
                 // No target, turn back to the rest position
                 this.val = this.rotation.X;
