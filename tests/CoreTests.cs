@@ -8,6 +8,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using MoonGate.components;
 using MoonGate.game;
+using MoonGate.game.animations;
+using MoonGate.game.animations.weapons;
 using MoonGate.system;
 using MoonGate.system.audio;
 using MoonGate.system.resources;
@@ -324,6 +326,187 @@ namespace MoonGate.Tests
             Assert.IsType<DirectBullet>(pool.GetBul(next));
         }
 
+        /// <summary>
+        /// A lowered launcher that finds a target with its hull already aimed raises fully first
+        /// and fires only then.
+        /// </summary>
+        [Fact]
+        public void ALoweredLauncherThatFindsATargetRaisesFullyBeforeItFires()
+        {
+            TestGame.ResetView();
+            GameObject factory = Build(AiIndex, "Factory", -45, 58);
+            try
+            {
+                TestGame.Invoke(() =>
+                {
+                    var carrier = (StandardUnit)Human.Assets.Values.First(u => u.Gid == "MLRS");
+                    var launcher = new Mlrs(AttackType.GROUND, 1000, 1, 1, 0.5f, new BulletDefinition(BulletType.BULLET, "SHELL", SoundTrack.None, 50, 0, 1), Vector3.Zero);
+                    var seen = new List<VisibleObject> { new VisibleObject(AiIndex, factory.Id) };
+                    Vector3 at = carrier.Pos;
+                    double hull = Math.Atan2(factory.Pos.X - at.X, factory.Pos.Z - at.Z);
+                    var bullets = (List<Bullet>)typeof(BulletManager).GetField("bullets", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                    int before = bullets.Count;
+
+                    // Over a second: the search runs and finds the factory.
+                    launcher.Update(carrier, 1.5f, ref seen, at, ref hull);
+                    Assert.Equal(before, bullets.Count);
+                    int updates = 1;
+                    for (; bullets.Count == before && updates < 200; updates++)
+                        launcher.Update(carrier, 0.01f, ref seen, at, ref hull);
+                    Assert.Equal(before + 1, bullets.Count);
+                    // Raising to 0.5 takes 50 steps of 0.01.
+                    Assert.True(updates > 50, "fired after " + updates + " updates");
+                });
+            }
+            finally
+            {
+                Kill(factory);
+            }
+        }
+
+        /// <summary>A unit ordered to attack what no path reaches stays where it is, and the game goes on.</summary>
+        [Fact]
+        public void AnAttackOnATargetNoPathReachesIsGivenUpAndTheGameGoesOn()
+        {
+            TestGame.ResetView();
+            Unit tank = (Unit)Build(CMDGateway.hpref, "Tank", -85, 58);
+            GameObject factory = Build(AiIndex, "Factory", 60, 100);
+            byte[][] open = TestGame.Invoke(() => CMDGateway.pathMap.Select(row => (byte[])row.Clone()).ToArray());
+            bool running = false;
+            try
+            {
+                TestGame.Invoke(() =>
+                {
+                    foreach (byte[] row in CMDGateway.pathMap)
+                        Array.Clear(row, 0, row.Length);
+                    CMDGateway.AddCommand(MGResources.pool.GetComm(CommandType.ATTACK, tank.Id, factory.Id));
+                });
+                // Times out if the game thread is stuck looking for a path.
+                TestGame.Frames(10);
+                running = true;
+                Assert.Equal(MovingType.None, TestGame.Invoke(() => tank.GetMovingType()));
+            }
+            finally
+            {
+                if (running)
+                {
+                    TestGame.Invoke(() =>
+                    {
+                        for (int i = 0; i < open.Length; i++)
+                            open[i].CopyTo(CMDGateway.pathMap[i], 0);
+                    });
+                    Kill(tank);
+                    Kill(factory);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A sight square moved as far as its size on one axis, or on both, is taken off whole
+        /// where it was and put on whole where it is; one that starts past the map's far edge
+        /// changes nothing.
+        /// </summary>
+        [Fact]
+        public void ASightSquareMovedClearOfItselfIsTakenOffAndPutOnWhole()
+        {
+            TestGame.Start();
+            TestGame.Invoke(() =>
+            {
+                byte[,] map = Human.visibilityMap, start = (byte[,])map.Clone();
+                // Tiles 8..12 on both axes round (10, 10) for a sight of 5; map[y, x].
+                Func<int, int, int, int, int> inside = (x, y, cx, cy) => x >= cx - 2 && x <= cx + 2 && y >= cy - 2 && y <= cy + 2 ? 1 : 0;
+                try
+                {
+                    for (int y = 8; y <= 12; y++)
+                        for (int x = 8; x <= 12; x++)
+                            map[y, x]++;
+                    foreach (int[] move in new[] { new[] { 10, 10, 16, 12 }, new[] { 16, 12, 22, 18 } })
+                    {
+                        var before = (byte[,])map.Clone();
+                        Human.SetLocalLOS(new Vector2(move[0], move[1]), new Vector2(move[2], move[3]), 5);
+                        for (int y = 0; y < 32; y++)
+                            for (int x = 0; x < 32; x++)
+                                Assert.Equal(before[y, x] - inside(x, y, move[0], move[1]) + inside(x, y, move[2], move[3]), map[y, x]);
+                    }
+
+                    var edge = (byte[,])map.Clone();
+                    Human.SetLocalLOS(new Vector2(250, 0), 1, true);
+                    Assert.Equal(edge, map);
+                }
+                finally
+                {
+                    Array.Copy(start, map, start.Length);
+                }
+            });
+        }
+
+        /// <summary>A right click goes past a seen object whose asset is gone: the selected unit still moves.</summary>
+        [Fact]
+        public void ARightClickGoesPastASeenObjectWhoseAssetIsGone()
+        {
+            TestGame.ResetView();
+            Unit tank = (Unit)Build(CMDGateway.hpref, "Tank", -85, -25);
+            try
+            {
+                Vector3 target = Ground(-85, -5);
+                TestGame.Invoke(() =>
+                {
+                    Human.SetSelected(tank, true);
+                    Human.objectsOfInterest.Add(new VisibleObject(AiIndex, -1));
+                    object input = OfGameManager("gih");
+                    input.GetType().GetMethod("SendCommand", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(input, new object[] { new Ray(target + new Vector3(0.5f, 100, 0.5f), Vector3.Down) });
+                });
+                TestGame.Frames(2);
+                Assert.Equal(MovingType.PathSmooth, TestGame.Invoke(() => tank.GetMovingType()));
+            }
+            finally
+            {
+                Kill(tank);
+            }
+        }
+
+        /// <summary>A drag released over the minimap ends there: no box stays, and the next click selects one unit.</summary>
+        [Fact]
+        public void ADragReleasedOverTheMiniMapEndsThere()
+        {
+            TestGame.ResetView();
+            TestGame.Drag(400, 300, 100, Settings.screenHeight - 100);
+            var gui = (MoonGate.gui.GameGui)OfGameManager("gui");
+            Assert.False(TestGame.Invoke(() => gui.selectionbox));
+
+            TestGame.ResetView();
+            GameObject tank = TestGame.Invoke(() => Human.Assets.Values.First(a => a.Gid == "TANK"));
+            Point at = OnScreen(tank.Pos);
+            TestGame.Click(at.X, at.Y, 1);
+            Assert.Equal(new[] { tank }, TestGame.Invoke(() => Human.selectedUnits.ToArray()));
+        }
+
+        /// <summary>
+        /// A model listed twice is loaded once; a turret's bone position is the bone under the
+        /// object's world matrix, and the shared model's bone keeps its own transform.
+        /// </summary>
+        [Fact]
+        public void ModelsAreKeptOnceByFileNameAndABonePositionLeavesTheirBonesAlone()
+        {
+            TestGame.Start();
+            var defs = new GameModels();
+            IOManager.LoadFile(Settings.gameDef, ref defs);
+            ModelInfo tankModel = defs.models.First(m => m.path.EndsWith("/Tank"));
+            defs.models = new List<ModelInfo> { tankModel, tankModel };
+            TestGame.Invoke(() =>
+            {
+                GameModel kept = RenderManager.models["TANK"];
+                RenderManager.Init(TestGame.Game.graphics, defs, Camera, Terrain);
+                Assert.Same(kept, RenderManager.models["TANK"]);
+
+                GameObject tank = Human.Assets.Values.First(u => u.Gid == "TANK");
+                Vector3 muzzle = RenderManager.GetBonePosition(tank);
+                Assert.Equal(2.5f, Vector3.Distance(muzzle, tank.Pos), 3);
+                Assert.Equal(new Vector3(0, 2.5f, 0), MGResources.CreateModel("MODELS/TANK").Bones["b_turret01"].Transform.Translation);
+            });
+        }
+
         /// <summary>Each player holds exactly the map's units for it, where the map puts them.</summary>
         static void AssertUnitsAsOnMap(MapDefinition map)
         {
@@ -350,6 +533,13 @@ namespace MoonGate.Tests
             TestGame.Invoke(() => CMDGateway.AddCommand(new BuildCommand(player, name, new Vector2(x, z))));
             TestGame.Frames(2);
             return TestGame.Invoke(() => CMDGateway.players[player].Assets.Values.OrderBy(a => a.Id).Last());
+        }
+
+        /// <summary>A field of the game's GameManager, which holds the gui and its input handler.</summary>
+        static object OfGameManager(string field)
+        {
+            object manager = typeof(MoonGateGame).GetField("gameManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TestGame.Game);
+            return manager.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
         }
 
         static void Kill(GameObject go)

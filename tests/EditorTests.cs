@@ -200,6 +200,34 @@ namespace MoonGate.Tests
             Assert.Equal(costs, read);
         }
 
+        /// <summary>A save that stops on a listed unit's malformed text leaves the map file as it was.</summary>
+        [Fact]
+        public void ASaveThatStopsOnAMalformedUnitKeepsTheOldMapFile()
+        {
+            string before = File.ReadAllText(Settings.pathMap);
+            try
+            {
+                TestGame.Invoke(() =>
+                {
+                    int added = Editor.Form.CreatedObjects.Add("1/Mlrs/ten/20/0");
+                    try
+                    {
+                        Assert.Throws<FormatException>(() => Editor.SaveMap());
+                    }
+                    finally
+                    {
+                        Editor.Form.CreatedObjects.RemoveAt(added);
+                    }
+                });
+                Assert.True(File.Exists(Settings.pathMap));
+                Assert.Equal(before, File.ReadAllText(Settings.pathMap));
+            }
+            finally
+            {
+                File.WriteAllText(Settings.pathMap, before);
+            }
+        }
+
         /// <summary>
         /// Escape, in a game started from its own folder as a player starts it, writes the
         /// terrain paint and the map; a second start loads both and saves them unchanged.

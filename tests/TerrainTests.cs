@@ -44,6 +44,21 @@ namespace MoonGate.Tests
             Directory.Delete(dir, true);
         }
 
+        /// <summary>A height map of another size than 256 builds its terrain too: the level loads and Escape saves and quits.</summary>
+        [Fact]
+        public void AHeightMapOfAnotherSizeBuildsAndTheGamePlays()
+        {
+            string dir = TestGame.CopyOfGame();
+            string path = Path.Combine(dir, "Content/maps/test/heightMap.png");
+            Bitmap half;
+            using (var map = new Bitmap(path))
+                half = new Bitmap(map, 128, 128);
+            using (half)
+                half.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+            Assert.Contains("Settings Update", TestGame.RunUntilQuit(dir, "Escape"));
+            Directory.Delete(dir, true);
+        }
+
         [Fact]
         public void TheLoadingScreenShowsWhileTheLevelLoads()
         {
@@ -93,6 +108,12 @@ namespace MoonGate.Tests
                         Assert.True(Terrain.Collision(new Vector3(x, ground + 2, z), 3));
                     }
                 Assert.Equal(-9999, Terrain.PickTerrain(new Ray(new Vector3(0, 200, 0), Vector3.Up)).X);
+                // The last two samples of either axis as well
+                foreach (int e in new[] { 252, 254 })
+                {
+                    Assert.Equal((map.GetPixel(128, (e + 256) / 2).R - reds.Min()) * scale, Terrain.GetHeightAt(new Vector2(e, 0)), 3);
+                    Assert.Equal((map.GetPixel((e + 256) / 2, 128).R - reds.Min()) * scale, Terrain.GetHeightAt(new Vector2(0, e)), 3);
+                }
 
                 // Path map: 64 x 64 cells of 8 units, open ground and too steep ground both present
                 Assert.Equal(64, CMDGateway.pathMap.Length);

@@ -725,18 +725,18 @@ namespace MoonGate.components
                             {
                                 if (mode == 0)
                                 {
-                                    // A rendered vertex moves 0.1 while the stored height moves
-                                    // 0.05. They match only when newHeightR is 2, the factor
-                                    // BuildPatch uses to scale heights.
+                                    // A rendered vertex moves 0.1 and the stored height follows
+                                    // it, unscaled by the factor BuildPatch uses, so the copies of
+                                    // a vertex on a patch edge move it once.
                                     qTree[index].tp.vertices[i].Position.Y += 0.1f;
-                                    myHeightData[yy, xx] += 0.05f;
+                                    myHeightData[yy, xx] = qTree[index].tp.vertices[i].Position.Y / newWidthR;
                                     fixx.Add(xx);
                                     fixz.Add(yy);
                                 }
                                 else if (mode == 1)
                                 {
                                     qTree[index].tp.vertices[i].Position.Y -= 0.1f;
-                                    myHeightData[yy, xx] -= 0.05f;
+                                    myHeightData[yy, xx] = qTree[index].tp.vertices[i].Position.Y / newWidthR;
                                     fixx.Add(xx);
                                     fixz.Add(yy);
                                 }
@@ -765,14 +765,14 @@ namespace MoonGate.components
                                         if (mode == 0)
                                         {
                                             qTree[nodeFix[c]].tp.vertices[j].Position.Y += 0.1f;
-                                            myHeightData[yy, xx] += 0.05f;
+                                            myHeightData[yy, xx] = qTree[nodeFix[c]].tp.vertices[j].Position.Y / newWidthR;
                                             fixx.Add(xx);
                                             fixz.Add(yy);
                                         }
                                         else if (mode == 1)
                                         {
                                             qTree[nodeFix[c]].tp.vertices[j].Position.Y -= 0.1f;
-                                            myHeightData[yy, xx] -= 0.05f;
+                                            myHeightData[yy, xx] = qTree[nodeFix[c]].tp.vertices[j].Position.Y / newWidthR;
                                             fixx.Add(xx);
                                             fixz.Add(yy);
                                         }
