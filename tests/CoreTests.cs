@@ -402,7 +402,7 @@ namespace MoonGate.Tests
         }
 
         /// <summary>
-        /// A sight square moved as far as its size on one axis, or on both, is taken off whole
+        /// A sight square moved further than its size on one axis, or on both, is taken off whole
         /// where it was and put on whole where it is; one that starts past the map's far edge
         /// changes nothing.
         /// </summary>
@@ -420,7 +420,7 @@ namespace MoonGate.Tests
                     for (int y = 8; y <= 12; y++)
                         for (int x = 8; x <= 12; x++)
                             map[y, x]++;
-                    foreach (int[] move in new[] { new[] { 10, 10, 16, 12 }, new[] { 16, 12, 22, 18 } })
+                    foreach (int[] move in new[] { new[] { 10, 10, 12, 17 }, new[] { 12, 17, 18, 23 } })
                     {
                         var before = (byte[,])map.Clone();
                         Human.SetLocalLOS(new Vector2(move[0], move[1]), new Vector2(move[2], move[3]), 5);

@@ -176,15 +176,16 @@ namespace MoonGate.Tests
             Assert.True(Vector3.Dot(Vector3.Normalize(new Vector3(front.X, 0, front.Z)), ahead) < 0.9999f, "turned " + front);
             Assert.Equal(after, TestGame.Invoke(() => Camera.getCameraPosition));
 
-            // A shake moves the camera about on the ground plane, then stops
+            // A shake moves the camera about on the ground plane, then stops where it started
             TestGame.Invoke(() => Camera.CameraShake(0.3f, 5));
-            TestGame.Frames(20);
-            Vector3 shaken = TestGame.Invoke(() => Camera.getCameraPosition);
-            Assert.NotEqual(new Vector2(after.X, after.Z), new Vector2(shaken.X, shaken.Z));
+            Vector3 shaken = after;
+            TestGame.Until(() => (shaken = TestGame.Invoke(() => Camera.getCameraPosition)) != after, 0.3);
             Assert.Equal(after.Y, shaken.Y);
             Thread.Sleep(400);
             TestGame.Frames(2);
             Vector3 still = TestGame.Invoke(() => Camera.getCameraPosition);
+            Assert.Equal(after.X, still.X, 3);
+            Assert.Equal(after.Z, still.Z, 3);
             TestGame.Frames(10);
             Assert.Equal(still, TestGame.Invoke(() => Camera.getCameraPosition));
             TestGame.ResetView();

@@ -98,8 +98,9 @@ namespace Moongate.game.maps
                 {
                     for (var iy = 0; iy < (tSize_y * render_y); iy += aStarDiv2)
                     {
-                        x = (int)(ix - tSize_x);
-                        y = (int)(iy - tSize_y);
+                        // Steps start at the world's low corner, half the world size below 0.
+                        x = (int)(ix - tSize_x * render_x / 2);
+                        y = (int)(iy - tSize_y * render_y / 2);
 
                         height = dynter.GetHeightAt(new Vector2(x, y));
 
