@@ -197,8 +197,8 @@ namespace MoonGate.editor
                 unit = new MapPlayerObject();
                 // Each created object's text must read "playerId/gid/x/y/rot"; a missing field
                 // throws IndexOutOfRange, and a non-numeric one throws FormatException before
-                // anything is saved, and the old map file is kept. Example: "1/tank/10.5/20/90" gives pid 1, pos (10.5, 20), rot
-                // 90.
+                // anything is saved, and the old map file is kept. Example: "1/tank/10.5/20/90"
+                // gives pid 1, pos (10.5, 20), rot 90.
                 split = o.ToString().Split('/');
                 unit.pid = int.Parse(split[0]);             //PlayerID
                 unit.gid = split[1];                        //GID
