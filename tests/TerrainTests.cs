@@ -22,7 +22,7 @@ using XColor = Microsoft.Xna.Framework.Graphics.Color;
 namespace MoonGate.Tests
 {
     /// <summary>
-    /// The jobs of issue 5 on the started level `test`: loading screen, terrain, camera, health
+    /// The started level `test`: loading screen, terrain, camera, health
     /// bars, FPS, particles and the console. The world spans -256..256 (a 256 map, 2 units a
     /// sample); the human base is around (-100, 20).
     /// </summary>
@@ -96,7 +96,7 @@ namespace MoonGate.Tests
                         float ground = Terrain.GetHeightAt(new Vector2(x, z));
                         Assert.Equal((map.GetPixel((z + 256) / 2, (x + 256) / 2).R - reds.Min()) * scale, ground, 3);
 
-                        Vector3 normal = Terrain.GetNormaltAt(new Vector3(x, ground, z));
+                        Vector3 normal = Terrain.GetNormalAt(new Vector3(x, ground, z));
                         Assert.Equal(1, normal.Length(), 3);
                         Assert.True(normal.Y > 0);
 
@@ -363,7 +363,7 @@ namespace MoonGate.Tests
             Assert.Equal(0, Count(TestGame.Screenshot(), elevation, c => c.R > 100));
         }
 
-        // Faults the jobs rest on
+        // Faults that terrain, camera and console rest on
 
         [Fact]
         public void EveryTerrainPatchLiesOnTheGroundTheHeightQueryGives()
@@ -391,8 +391,8 @@ namespace MoonGate.Tests
                 // The steepest spots along X and along Z
                 Vector2 sx = spots.OrderByDescending(p => Math.Abs(h(p.X + 2, p.Y) - h(p.X - 2, p.Y))).First();
                 Vector2 sz = spots.OrderByDescending(p => Math.Abs(h(p.X, p.Y + 2) - h(p.X, p.Y - 2))).First();
-                Vector3 nx = Terrain.GetNormaltAt(new Vector3(sx.X, 0, sx.Y));
-                Vector3 nz = Terrain.GetNormaltAt(new Vector3(sz.X, 0, sz.Y));
+                Vector3 nx = Terrain.GetNormalAt(new Vector3(sx.X, 0, sx.Y));
+                Vector3 nz = Terrain.GetNormalAt(new Vector3(sz.X, 0, sz.Y));
                 Assert.Equal(-Math.Sign(h(sx.X + 2, sx.Y) - h(sx.X - 2, sx.Y)), Math.Sign(nx.X));
                 Assert.Equal(-Math.Sign(h(sz.X, sz.Y + 2) - h(sz.X, sz.Y - 2)), Math.Sign(nz.Z));
             });

@@ -147,13 +147,13 @@ namespace MoonGate.components
                 {
                     if (currKey.IsKeyDown(keys[i]) && prevKey.IsKeyUp(keys[i]))
                     {
-                        string fix = keys[i].ToString();            //this is done because .net 2 compatibility
+                        string letter = keys[i].ToString();            //this is done because .net 2 compatibility
                         // Letters are typed lowercase unless a Shift key is held; the command
                         // matching below ignores case anyway.
                         if (currKey.IsKeyUp( Keys.LeftShift) && currKey.IsKeyUp(Keys.RightShift))
-                            fix = fix.ToLower();
+                            letter = letter.ToLower();
 
-                        command += fix;
+                        command += letter;
                     }
                 }
                 //check numkeys

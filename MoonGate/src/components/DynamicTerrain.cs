@@ -26,7 +26,7 @@ namespace MoonGate.components
         // Dimensions of heightmap
         public int myHeight, myWidth;
 
-        // dimens of terrain
+        // World units per heightmap sample
         private int newHeightR;
         private int newWidthR;
         
@@ -248,11 +248,11 @@ namespace MoonGate.components
         {
             return GetHeightAt(new Vector3(objPosition.X, 0, objPosition.Y));
         }
-        public float GetHeightAt(Vector3 positionOnHeightmap)
+        public float GetHeightAt(Vector3 worldPosition)
         {
             // Calc position
-            float LeftRighPositionOf = (positionOnHeightmap.X / newWidthR) + myWidth / 2;
-            int Left = (int)LeftRighPositionOf;
+            float LeftRightPositionOf = (worldPosition.X / newWidthR) + myWidth / 2;
+            int Left = (int)LeftRightPositionOf;
             int Right = Left + 1;
             // Past the last column both step back one, so the last cell is blended toward its
             // own far edge. The Left/Top values are not clamped below, so a position outside the
@@ -260,16 +260,16 @@ namespace MoonGate.components
             if (!(Right <= myHeightData.GetUpperBound(0))) { Left--; Right--; }
 
             // Calc percent
-            float Percent_Right = (LeftRighPositionOf - Left) / ((float)Right - (float)Left);
+            float Percent_Right = (LeftRightPositionOf - Left) / (Right - Left);
 
             // Calc position
-            float TopBottomPositionOf = (positionOnHeightmap.Z / newHeightR) + myHeight / 2;
+            float TopBottomPositionOf = (worldPosition.Z / newHeightR) + myHeight / 2;
             int Top = (int)TopBottomPositionOf;
             int Bottom = Top + 1;
             if (!(Bottom <= myHeightData.GetUpperBound(1))) { Top--; Bottom--; }
 
             // Calc percent
-            float Percent_Bottom = (TopBottomPositionOf - Top) / ((float)Bottom - (float)Top);
+            float Percent_Bottom = (TopBottomPositionOf - Top) / (Bottom - Top);
 
             // Get vals
             float TopLeft = myHeightData[Top, Left];
@@ -279,7 +279,7 @@ namespace MoonGate.components
 
             // Interpolate
             bool Use_Top_Triangle = (Percent_Right + Percent_Bottom) < 1f;
-            float answer = 0;
+            float answer;
             if (Use_Top_Triangle)
             {
                 answer = TopLeft;
@@ -299,16 +299,16 @@ namespace MoonGate.components
         }
 
         // Generate normals
-        public Vector3 GetNormaltAt(Vector3 positionOnHeightmap)
+        public Vector3 GetNormalAt(Vector3 worldPosition)
         {
-            int x = (int)positionOnHeightmap.X / newWidthR + myWidth / 2;
-            int y = (int)positionOnHeightmap.Z / newHeightR + myHeight / 2;
+            int x = (int)worldPosition.X / newWidthR + myWidth / 2;
+            int y = (int)worldPosition.Z / newHeightR + myHeight / 2;
 
             // % 1 keeps the fractional part of the grid coordinate, which is the blend weight
             // toward the next sample. It is negative for positions left of or below the grid
             // origin.
-            float xDist = (positionOnHeightmap.X / newWidthR + myWidth / 2) % 1;
-            float yDist = (positionOnHeightmap.Z / newHeightR + myHeight / 2) % 1;
+            float xDist = (worldPosition.X / newWidthR + myWidth / 2) % 1;
+            float yDist = (worldPosition.Z / newHeightR + myHeight / 2) % 1;
 
             if (x < 0 || y < 0 || x >= myWidth || y >= myHeight)
                 return new Vector3(-9999, -9999, -9999);
@@ -429,20 +429,20 @@ namespace MoonGate.components
             {
                 for (int j = 0; j < myHeight * newHeightR; j++)
                 {
-                    int x2 = i - myWidth * newWidthR / 2;
-                    int y2 = j - myHeight * newHeightR / 2;
-                    float heightUp = GetHeightAt(new Vector2(x2, y2));
-                    int normx = x2 / newWidthR + myWidth / 2;
-                    int normy = y2 / newHeightR + myHeight / 2;
+                    int worldX = i - myWidth * newWidthR / 2;
+                    int worldZ = j - myHeight * newHeightR / 2;
+                    float heightUp = GetHeightAt(new Vector2(worldX, worldZ));
+                    int normx = worldX / newWidthR + myWidth / 2;
+                    int normy = worldZ / newHeightR + myHeight / 2;
 
-                    Vector3 currentPos = new Vector3(x2, heightUp, y2);
-                    Vector3 newPos1 = new Vector3(currentPos.X, currentPos.Y, currentPos.Z);
+                    Vector3 currentPos = new Vector3(worldX, heightUp, worldZ);
+                    Vector3 newPos1 = currentPos;
                     if (newPos1.X + 1 < myWidth)
                     {
                         newPos1.X++;
                         newPos1.Y = GetHeightAt(newPos1);
                     }
-                    Vector3 newPos2 = new Vector3(currentPos.X, currentPos.Y, currentPos.Z);
+                    Vector3 newPos2 = currentPos;
                     if (newPos2.Z + 1 < myHeight)
                     {
                         newPos2.Z++;
@@ -489,70 +489,70 @@ namespace MoonGate.components
                     x = i - myWidth * newWidthR / 2;
                     y = j - myHeight * newHeightR / 2;
 
-                    float closeTo = GetHeightAt(new Vector2(x, y));
-                    float averageHeight = 0;
+                    float centreHeight = GetHeightAt(new Vector2(x, y));
+                    float meanSquaredDiff = 0;
                     int n = 0;
 
                     if (ExistsTerrain(x - divisionx, y))
                     {
-                        float temp = GetHeightAt(new Vector2(x - divisionx, y)) - closeTo;
-                        averageHeight += temp * temp;
+                        float heightDiff = GetHeightAt(new Vector2(x - divisionx, y)) - centreHeight;
+                        meanSquaredDiff += heightDiff * heightDiff;
                         n++;
                     }
                     if (ExistsTerrain(x - divisionx, y - divisiony))
                     {
-                        float temp = GetHeightAt(new Vector2(x - divisionx, y - divisiony)) - closeTo;
-                        averageHeight += temp * temp;
+                        float heightDiff = GetHeightAt(new Vector2(x - divisionx, y - divisiony)) - centreHeight;
+                        meanSquaredDiff += heightDiff * heightDiff;
                         n++;
                     }
                     if (ExistsTerrain(x - divisionx, y + divisiony))
                     {
-                        float temp = GetHeightAt(new Vector2(x - divisionx, y + divisiony)) - closeTo;
-                        averageHeight += temp * temp;
+                        float heightDiff = GetHeightAt(new Vector2(x - divisionx, y + divisiony)) - centreHeight;
+                        meanSquaredDiff += heightDiff * heightDiff;
                         n++;
                     }
                     if (ExistsTerrain(x + divisionx, y))
                     {
-                        float temp = GetHeightAt(new Vector2(x + divisionx, y)) - closeTo;
-                        averageHeight += temp * temp;
+                        float heightDiff = GetHeightAt(new Vector2(x + divisionx, y)) - centreHeight;
+                        meanSquaredDiff += heightDiff * heightDiff;
                         n++;
                     }
                     if (ExistsTerrain(x + divisionx, y - divisiony))
                     {
-                        float temp = GetHeightAt(new Vector2(x + divisionx, y - divisiony)) - closeTo;
-                        averageHeight += temp * temp;
+                        float heightDiff = GetHeightAt(new Vector2(x + divisionx, y - divisiony)) - centreHeight;
+                        meanSquaredDiff += heightDiff * heightDiff;
                         n++;
                     }
                     if (ExistsTerrain(x + divisionx, y + divisiony))
                     {
-                        float temp = GetHeightAt(new Vector2(x + divisionx, y + divisiony)) - closeTo;
-                        averageHeight += temp * temp;
+                        float heightDiff = GetHeightAt(new Vector2(x + divisionx, y + divisiony)) - centreHeight;
+                        meanSquaredDiff += heightDiff * heightDiff;
                         n++;
                     }
                     if (ExistsTerrain(x, y - divisiony))
                     {
-                        float temp = GetHeightAt(new Vector2(x, y - divisiony)) - closeTo;
-                        averageHeight += temp * temp;
+                        float heightDiff = GetHeightAt(new Vector2(x, y - divisiony)) - centreHeight;
+                        meanSquaredDiff += heightDiff * heightDiff;
                         n++;
                     }
                     if (ExistsTerrain(x, y + divisiony))
                     {
-                        float temp = GetHeightAt(new Vector2(x, y + divisiony)) - closeTo;
-                        averageHeight += temp * temp;
+                        float heightDiff = GetHeightAt(new Vector2(x, y + divisiony)) - centreHeight;
+                        meanSquaredDiff += heightDiff * heightDiff;
                         n++;
                     }
                     // n counts only the neighbours that lie on the terrain, so this value is the
                     // mean squared height difference to the in-map neighbours among the eight
                     // around the sample. If every neighbour is outside, n is 0 and the result is
                     // NaN, which fails the threshold test and leaves the cell walkable.
-                    averageHeight /= n;
+                    meanSquaredDiff /= n;
 
                     // Compute unpathable terrain
-                    averageHeight += 0.1f;
+                    meanSquaredDiff += 0.1f;
                     // After the +0.1 bias, a mean squared difference of 3.4 or more marks the cell
                     // unwalkable. Neighbours averaging about 1.84 units higher or lower reach that
                     // limit.
-                    if (averageHeight >= 3.5f)
+                    if (meanSquaredDiff >= 3.5f)
                     {
                         CMDGateway.pathMap[i / divisionx][j / divisiony] = 0;
                     }
@@ -637,17 +637,17 @@ namespace MoonGate.components
 
             st = Stopwatch.StartNew();
             // Build QuadTree
-            int pow = myWidth;
-            int qpow = 1;
-            int tpow = 1;
+            int span = myWidth;
+            int nodeCount = 1;
+            int levelNodes = 1;
 
-            while (pow > Settings.terrainPatchSize)
+            while (span > Settings.terrainPatchSize)
             {
-                pow /= 2;
-                tpow *= 4;
-                qpow += tpow;
+                span /= 2;
+                levelNodes *= 4;
+                nodeCount += levelNodes;
             }
-            qTree = new qNode[qpow];
+            qTree = new qNode[nodeCount];
             // The quad tree must be built last, because its patches read savePaint and its boxes
             // read the heights set above.
             BuildQuadTree(0, Vector2.Zero, new Vector2(myWidth, myHeight));
@@ -784,7 +784,7 @@ namespace MoonGate.components
                         }
 
                         // Recompute normals
-                        Vector3 n = new Vector3();
+                        Vector3 gridPos = new Vector3();
                         Vector3 newPos1 = new Vector3();
                         Vector3 newPos2 = new Vector3();
 
@@ -792,18 +792,18 @@ namespace MoonGate.components
                         // neighbours throws when an edited cell lies on the last row or column.
                         for (int p = 0; p < fixz.Count; p++)
                         {
-                            n.X = fixx[p];
-                            n.Y = myHeightData[fixz[p], fixx[p]];
-                            n.Z = fixz[p];
+                            gridPos.X = fixx[p];
+                            gridPos.Y = myHeightData[fixz[p], fixx[p]];
+                            gridPos.Z = fixz[p];
 
-                            newPos1.X = n.X + 1;
-                            newPos1.Z = n.Z;
+                            newPos1.X = gridPos.X + 1;
+                            newPos1.Z = gridPos.Z;
                             newPos1.Y = myHeightData[(int)newPos1.Z, (int)newPos1.X];
-                            newPos2.X = n.X;
-                            newPos2.Z = n.Z + 1;
+                            newPos2.X = gridPos.X;
+                            newPos2.Z = gridPos.Z + 1;
                             newPos2.Y = myHeightData[(int)newPos2.Z, (int)newPos2.X];
 
-                            myNormalData[fixx[p], fixz[p]] = Vector3.Cross(n - newPos2, n - newPos1);
+                            myNormalData[fixx[p], fixz[p]] = Vector3.Cross(gridPos - newPos2, gridPos - newPos1);
                         }
                     }
                 }
@@ -930,9 +930,9 @@ namespace MoonGate.components
                         {
                             Vector3 loc = PickTerrain(ray);
 
-                            string temp = qTree[index].envObjects[i].Gid;
+                            string gid = qTree[index].envObjects[i].Gid;
                             GameModel gm = null;
-                            RenderManager.models.TryGetValue(temp, out gm);
+                            RenderManager.models.TryGetValue(gid, out gm);
                             // The pick box extends at least 3 units from the object's centre even
                             // for small templates. A model id missing from RenderManager.models
                             // leaves gm null and throws.
@@ -946,14 +946,14 @@ namespace MoonGate.components
                             {
                                 if (notifyEditor)
                                 {
-                                    Editor.PickUpEnviro(temp, qTree[index].envObjects[i].Rot);
+                                    Editor.PickUpEnviro(gid, qTree[index].envObjects[i].Rot);
                                 }
 
 						        // Mode 1 reverses the mode-0 registration done when the object was
 						        // added.
 						        Moongate.system.pathfinder.PathFindManager.RegisterPathChange(
                                     qTree[index].envObjects[i].Pos, 
-                                    temp, 
+                                    gid, 
                                     1);
 
                                 // i steps back so the element that slides into slot i is tested
@@ -1099,8 +1099,8 @@ namespace MoonGate.components
 
                     myVertices[(int)(x - startPos.X + (y - startPos.Y) * width)].Normal = Vector3.Up;
 
-                    myVertices[(int)(x - startPos.X + (y - startPos.Y) * width)].TextureCoordinate.X = (float)x / 30.0f;
-                    myVertices[(int)(x - startPos.X + (y - startPos.Y) * width)].TextureCoordinate.Y = (float)y / 30.0f;
+                    myVertices[(int)(x - startPos.X + (y - startPos.Y) * width)].TextureCoordinate.X = x / 30.0f;
+                    myVertices[(int)(x - startPos.X + (y - startPos.Y) * width)].TextureCoordinate.Y = y / 30.0f;
 
                     // This reads savePaint[x][y] with x up to one past the map, which is why the
                     // paint grid has one extra entry in each axis.
@@ -1125,8 +1125,6 @@ namespace MoonGate.components
                 for (int y = (int)startPos.Y; y < endPos.Y; y++)
                 {
                     Vector3 vectorX, vectorY;
-                    vectorX = Vector3.One;
-                    vectorY = Vector3.One;
 
                     // X
                     if (x - startPos.X != 0 && x - startPos.X < width - 1)

@@ -20,7 +20,7 @@ namespace MoonGate.components
         /// </summary>
         bool Collision(Vector3 objPosition,float heightBuffer);
         /// <summary>
-        /// Perform a pick on the terrain, with picting depth
+        /// Perform a pick on the terrain, with picking depth
         /// </summary>
         Vector3 PickTerrain(Ray ray);        
 
@@ -28,7 +28,7 @@ namespace MoonGate.components
         float GetHeightAt(Vector2 objPosition);
 
         Vector3 getMyPosition { get; }
-        Vector3 GetNormaltAt(Vector3 objPosition);
+        Vector3 GetNormalAt(Vector3 objPosition);
         Vector2 getTerrainSize();
         Vector2 getRenderedTerrainSizeR();
         void BuildTerrain();

@@ -25,7 +25,7 @@ namespace MoonGate.components
         private GraphicsDevice device;
         private readonly Vector3[] frustumBoundary = new Vector3[4];
         private int intensity;
-        private MouseState mouseOldPos;
+        private MouseState prevMouseState;
         private MouseState ms;
         private GamePadState prevGamePadState;
         private Matrix projection;
@@ -157,18 +157,18 @@ namespace MoonGate.components
             {
                 // Only the direction of mouse movement counts, not its distance, so each frame
                 // turns at a fixed rate of 0.0025 radians per millisecond.
-                if (ms.Y > mouseOldPos.Y)
+                if (ms.Y > prevMouseState.Y)
                     rotY += elapsed*0.0025f;
-                if (ms.Y < mouseOldPos.Y)
+                if (ms.Y < prevMouseState.Y)
                     rotY -= elapsed*0.0025f;
-                if (ms.X < mouseOldPos.X)
+                if (ms.X < prevMouseState.X)
                     rotX += elapsed*0.0025f;
-                if (ms.X > mouseOldPos.X)
+                if (ms.X > prevMouseState.X)
                     rotX -= elapsed*0.0025f;
 
                 // The old position is updated only while the middle button is held, so the first
                 // frame of a drag compares against wherever the last drag ended.
-                mouseOldPos = ms;
+                prevMouseState = ms;
             }
 
             // Right and up are built on the horizontal plane, so panning keeps the height

@@ -25,7 +25,7 @@ namespace MoonGate.system
         /// <summary>
         /// Queues a bar offset units above position.
         /// </summary>
-        public static void addHBar(Vector3 position, float health, int offset)
+        public static void AddHealthBar(Vector3 position, float health, int offset)
         {
             bars.Add(new Vector4(position.X, position.Y + offset, position.Z, health));
         }

@@ -86,7 +86,7 @@ namespace MoonGate.system
             if (gobject.Selected)
             {
                 models.TryGetValue(gobject.Gid, out gm);
-                BillboardManager.addHBar(gobject.Pos, gobject.Health, gm.HBoffset);
+                BillboardManager.AddHealthBar(gobject.Pos, gobject.Health, gm.HBoffset);
             }
 
             if (gobject is Unit)
@@ -97,7 +97,7 @@ namespace MoonGate.system
                 // Ground units tilt to the terrain normal under them. Other categories stay
                 // upright.
                 if(unit.GetCategory==ObjectCategory.GROUND)
-                    orientation = MathUtils.CreateOrientation((float)unit.ActualDirection, dynter.GetNormaltAt(gobject.Pos));
+                    orientation = MathUtils.CreateOrientation((float)unit.ActualDirection, dynter.GetNormalAt(gobject.Pos));
                 else
                     orientation = MathUtils.CreateOrientation((float)unit.ActualDirection, Vector3.Up);
 
@@ -133,7 +133,7 @@ namespace MoonGate.system
                 // This builds the same world matrix as AddToRender, so the bone position matches
                 // what is drawn.
                 if (unit.GetCategory == ObjectCategory.GROUND)
-                    orientation = MathUtils.CreateOrientation((float)unit.ActualDirection, dynter.GetNormaltAt(gobject.Pos));
+                    orientation = MathUtils.CreateOrientation((float)unit.ActualDirection, dynter.GetNormalAt(gobject.Pos));
                 else
                     orientation = MathUtils.CreateOrientation((float)unit.ActualDirection, Vector3.Up);
 

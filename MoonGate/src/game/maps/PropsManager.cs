@@ -73,10 +73,10 @@ namespace Moongate.game.maps
             {
                 // Props go on layer 0 and are tilted to the terrain normal at their position.
                 dynter.AddEnviroObject(0, new EnviroObject(env.gid,
-                    env.position, env.rotation, dynter.GetNormaltAt(env.position)));
+                    env.position, env.rotation, dynter.GetNormalAt(env.position)));
             }
 
-            int aStarDiv, aStarDiv2;
+            int stepX, stepY;
             float tSize_x, tSize_y, render_x, render_y;
             int x,y;
             float height;
@@ -91,12 +91,12 @@ namespace Moongate.game.maps
                 // Grid step in world units. For example, size 256, render scale 2 and division 128
                 // give a step of 4, so 128 columns. aStarDivision must not exceed size * scale, or
                 // the step becomes 0 and the loop never advances.
-                aStarDiv = (int)(tSize_x * render_x / Settings.aStarDivision);
-                aStarDiv2 = (int)(tSize_y * render_y / Settings.aStarDivision);
+                stepX = (int)(tSize_x * render_x / Settings.aStarDivision);
+                stepY = (int)(tSize_y * render_y / Settings.aStarDivision);
 
-                for (var ix = 0; ix < (tSize_x * render_x); ix += aStarDiv)
+                for (var ix = 0; ix < (tSize_x * render_x); ix += stepX)
                 {
-                    for (var iy = 0; iy < (tSize_y * render_y); iy += aStarDiv2)
+                    for (var iy = 0; iy < (tSize_y * render_y); iy += stepY)
                     {
                         // Steps start at the world's low corner, half the world size below 0.
                         x = (int)(ix - tSize_x * render_x / 2);
@@ -106,7 +106,7 @@ namespace Moongate.game.maps
 
                         // A 0 cell is drawn as a red post 4 units high; any other value is drawn
                         // green.
-                        if(CMDGateway.pathMap[ix / aStarDiv][iy / aStarDiv2] == 0)
+                        if(CMDGateway.pathMap[ix / stepX][iy / stepY] == 0)
                             LineManager.AddLines(new Vector3(x, height, y),
                             new Vector3(x, height + 4, y), Color.Red);
                         else
