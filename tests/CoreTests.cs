@@ -24,7 +24,7 @@ using Rectangle = System.Drawing.Rectangle;
 namespace MoonGate.Tests
 {
     /// <summary>
-    /// The jobs of the game's core (issue 4) on the started level `test`. Spots are picked on the
+    /// The game's core on the started level `test`. Spots are picked on the
     /// level's open ground: the human base is around (-100, 20), the AI's around (85, 20), a steep
     /// hill stands at (-60, 8). Units a test builds it also destroys.
     /// </summary>
@@ -82,7 +82,7 @@ namespace MoonGate.Tests
                 var inBox = Human.Assets.Values.Where(u => !(u is Building) && box.Contains(OnScreenNow(u.Pos))).ToList();
                 Assert.Contains(tanks[1], inBox);
                 Assert.Equal(inBox.OrderBy(u => u.Id), Human.selectedUnits.OrderBy(u => u.Id));
-                Assert.Equal(inBox.Count, Human.selectedUnitsIndex);
+                Assert.Equal(inBox.Count, Human.NumOfSelectedUnits);
                 Assert.All(Human.Assets.Values, u => Assert.Equal(inBox.Contains(u), u.Selected));
             });
             Bitmap two = TestGame.Screenshot();
@@ -295,7 +295,7 @@ namespace MoonGate.Tests
                 Assert.False(a.Selected);
             });
             Kill(b);
-            Assert.Equal(0, TestGame.Invoke(() => Human.selectedUnitsIndex));
+            Assert.Equal(0, TestGame.Invoke(() => Human.NumOfSelectedUnits));
         }
 
         [Fact]
@@ -453,7 +453,7 @@ namespace MoonGate.Tests
                 {
                     Human.SetSelected(tank, true);
                     Human.objectsOfInterest.Add(new VisibleObject(AiIndex, -1));
-                    object input = OfGameManager("gih");
+                    object input = OfGameManager("inputHandler");
                     input.GetType().GetMethod("SendCommand", BindingFlags.NonPublic | BindingFlags.Instance)
                         .Invoke(input, new object[] { new Ray(target + new Vector3(0.5f, 100, 0.5f), Vector3.Down) });
                 });

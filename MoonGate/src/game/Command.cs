@@ -20,7 +20,7 @@ namespace MoonGate.game
     public class RemoveCommand : Command {
         public RemoveCommand(int from, int to) {
             val1 = from;
-            val2 = @to;
+            val2 = to;
         }
     }
 
@@ -29,7 +29,7 @@ namespace MoonGate.game
 
         public DamageCommand(int from, int to, int amount) {
             val1 = from;
-            val2 = @to;
+            val2 = to;
             this.amount = amount;
         }
     }
@@ -103,7 +103,7 @@ namespace MoonGate.game
     public class AttackCommand : Command {
         public AttackCommand(int from, int to) {
             val1 = from;
-            val2 = @to;
+            val2 = to;
         }
     }
 }

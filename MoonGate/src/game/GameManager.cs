@@ -45,9 +45,9 @@ namespace Moongate.game
 
         private RTSCameraComponent camera;
         private DynamicTerrain terrain;
-        private QuadRendererComponent qrc;
+        private QuadRendererComponent quadRenderer;
         private GameGui gui;
-        private GameInputHandler gih;
+        private GameInputHandler inputHandler;
 
 
         public void Initialize(string levelName)
@@ -82,7 +82,7 @@ namespace Moongate.game
 
             // height map
             terrain = new DynamicTerrain(game, camcom, textureList, textureListSplat, hf, "shaders/BumpMapTerrain");
-            terrain.Position = new Vector3(0, 0, 0);
+            terrain.Position = Vector3.Zero;
             terrain.LightPosition = new Vector3(0, 50, -10);
             terrain.DrawOrder = 0;
             dynter = terrain;
@@ -90,8 +90,8 @@ namespace Moongate.game
             game.Components.Add(terrain);
 
             game.Components.Add(new FPSCounterComponent(game));
-            qrc = new QuadRendererComponent(game);
-            game.Components.Add(qrc);
+            quadRenderer = new QuadRendererComponent(game);
+            game.Components.Add(quadRenderer);
 
             ParticleManager.explosion = new ParticleSystem(game, game.Content, "ExplosionSettings");
 
@@ -109,7 +109,7 @@ namespace Moongate.game
         public void LoadContent()
         {
             Stopwatch stopWatch = Stopwatch.StartNew();
-            BillboardManager.Init(graphics, qrc);
+            BillboardManager.Init(graphics, quadRenderer);
             stopWatch.Stop();
             Console.WriteLine("BillboardManager.Init : {0}", stopWatch.Elapsed);
             LineManager.Init(graphics.GraphicsDevice);
@@ -139,7 +139,7 @@ namespace Moongate.game
 
             stopWatch = Stopwatch.StartNew();
             // Path finding takes CMDGateway.pathMap, so it must run after CMDGateway.Init.
-            PathFindManager.Init(dynter, CMDGateway.pathMap, 64, 8);
+            PathFindManager.Init(dynter, CMDGateway.pathMap, Settings.aStarDivision, 8);
             stopWatch.Stop();
             Console.WriteLine("PathFindManager.Init : {0}", stopWatch.Elapsed);
 
@@ -150,7 +150,7 @@ namespace Moongate.game
             stopWatch.Stop();
             Console.WriteLine("PropsManager.Init : {0}", stopWatch.Elapsed);
 
-            gih = new GameInputHandler(camcom, dynter, graphics, Settings.screenWidth, Settings.screenHeight, gui);
+            inputHandler = new GameInputHandler(camcom, dynter, graphics, Settings.screenWidth, Settings.screenHeight, gui);
 
             // Half the index range of the sight map plus one, taken from player 0, so at least one
             // player must exist by now. For an upper bound of 127 this gives 127/2 + 1 = 64 in
@@ -341,7 +341,7 @@ namespace Moongate.game
         {
             if (!Editor.Active)
             {
-                gih.HandleInput();
+                inputHandler.HandleInput();
             }
             else
             {
@@ -349,7 +349,7 @@ namespace Moongate.game
             }
 
             // Escape is acted on only while the window has focus.
-            if (game.IsActive && gih.IsPressed(Keys.Escape, Buttons.Back))
+            if (game.IsActive && inputHandler.IsPressed(Keys.Escape, Buttons.Back))
             {
                 // Resources are released before the map is saved, so the saves must not use them.
                 MGResources.Dispose();

@@ -29,9 +29,9 @@ namespace MoonGate.game
         /// <summary>
         /// Ids start at 1000 and go up by one on each Create, and they are never reused.
         /// </summary>
-        private int tempid = 1000;
+        private int nextId = 1000;
         
-        /// <summary>Initalizes prototypes</summary>
+        /// <summary>Initializes prototypes</summary>
         public void Init(GraphicsDeviceManager graphics, IRTSCamera camcom, IDynamicTerrain dynter)
         {
             var gm = new GameModels();
@@ -50,48 +50,48 @@ namespace MoonGate.game
 
             // Entries with an unknown class name are skipped. A duplicate key makes Dictionary.Add
             // throw.
-            foreach (ProtoInfo act in gm.prototypes)
+            foreach (ProtoInfo proto in gm.prototypes)
             {
-                switch (act.classname)
+                switch (proto.classname)
                 {
                     case "StandardUnit":
-                        prototypes.Add(act.key, new StandardUnit(act.ocategory, act.gid,act.hp,act.cost,act.tbuild,act.sturn,act.smove,(byte)act.los));
+                        prototypes.Add(proto.key, new StandardUnit(proto.ocategory, proto.gid,proto.hp,proto.cost,proto.tbuild,proto.sturn,proto.smove,(byte)proto.los));
                         break;
                     case "HeliUnit":
-                        prototypes.Add(act.key, new HeliUnit(act.ocategory, act.gid, act.hp, act.cost, act.tbuild, act.sturn, act.smove,(byte)act.los));
+                        prototypes.Add(proto.key, new HeliUnit(proto.ocategory, proto.gid, proto.hp, proto.cost, proto.tbuild, proto.sturn, proto.smove,(byte)proto.los));
                         break;
                     case "Building":
-                        prototypes.Add(act.key, new Building(act.ocategory, act.gid, act.hp, act.cost, act.tbuild, (byte)act.los));
+                        prototypes.Add(proto.key, new Building(proto.ocategory, proto.gid, proto.hp, proto.cost, proto.tbuild, (byte)proto.los));
                         break;
                 }
             }
 
             foreach(AnimInfo animinfo in gm.animations){
                 // An unknown controller class leaves a null in that slot of the array.
-                AniMesh[] amarr = new AniMesh[animinfo.controllers.Count];
+                AniMesh[] aniMeshes = new AniMesh[animinfo.controllers.Count];
                 for (int i = 0; i < animinfo.controllers.Count; i++)
                 {
-                    Controller act = animinfo.controllers[i];
-                    switch (act.className)
+                    Controller controller = animinfo.controllers[i];
+                    switch (controller.className)
                     {
                         case "Mlrs":
-                            amarr[i] = new Mlrs(act.at, act.fireDst, act.reloadT, act.turnS, act.maxAngle,new Moongate.game.objects.bullets.BulletDefinition(act.bullet.bt, act.bullet.gid, act.bullet.sound, act.bullet.moveSpeed, act.bullet.damage, act.bullet.radius), act.gOffset);
+                            aniMeshes[i] = new Mlrs(controller.at, controller.fireDst, controller.reloadT, controller.turnS, controller.maxAngle,new Moongate.game.objects.bullets.BulletDefinition(controller.bullet.bt, controller.bullet.gid, controller.bullet.sound, controller.bullet.moveSpeed, controller.bullet.damage, controller.bullet.radius), controller.gOffset);
                             break;
                         case "TANK":
-                            amarr[i] = new Tank(act.at,act.fireDst,act.reloadT,act.turnS, new Moongate.game.objects.bullets.BulletDefinition(act.bullet.bt, act.bullet.gid, act.bullet.sound, act.bullet.moveSpeed, act.bullet.damage, act.bullet.radius), act.gOffset);
+                            aniMeshes[i] = new Tank(controller.at,controller.fireDst,controller.reloadT,controller.turnS, new Moongate.game.objects.bullets.BulletDefinition(controller.bullet.bt, controller.bullet.gid, controller.bullet.sound, controller.bullet.moveSpeed, controller.bullet.damage, controller.bullet.radius), controller.gOffset);
                             break;
                         case "HELI":
-                            amarr[i] = new Heli();
+                            aniMeshes[i] = new Heli();
                             break;
                         case "TURRET":
-                            amarr[i] = new Turret(act.at, act.fireDst, act.reloadT, act.turnS, new Moongate.game.objects.bullets.BulletDefinition(act.bullet.bt, act.bullet.gid, act.bullet.sound, act.bullet.moveSpeed, act.bullet.damage, act.bullet.radius), act.gOffset);
+                            aniMeshes[i] = new Turret(controller.at, controller.fireDst, controller.reloadT, controller.turnS, new Moongate.game.objects.bullets.BulletDefinition(controller.bullet.bt, controller.bullet.gid, controller.bullet.sound, controller.bullet.moveSpeed, controller.bullet.damage, controller.bullet.radius), controller.gOffset);
                             break;
                         case "HEAVYFACTORY":
-                            amarr[i] = new HeavyFactory();
+                            aniMeshes[i] = new HeavyFactory();
                             break;
                     }
                 }
-                animationPrototypes.Add(animinfo.key, amarr);
+                animationPrototypes.Add(animinfo.key, aniMeshes);
             }
 
             time.Stop();
@@ -126,8 +126,8 @@ namespace MoonGate.game
             }
             catch (Exception){}
 
-            go.Init(tempid, pos, rot,clones);
-            tempid += 1;
+            go.Init(nextId, pos, rot,clones);
+            nextId += 1;
             // Tells the pathfinder a new object now occupies its position.
             PathFindManager.RegisterPathChange(go.Pos, go.Gid, 0);
             return go;

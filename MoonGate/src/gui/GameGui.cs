@@ -114,7 +114,7 @@ namespace MoonGate.gui
             HPlayer p = (HPlayer)CMDGateway.players[CMDGateway.hpref];
 
             // Nothing is selected, so neither the panel nor any text is drawn.
-            if (p.selectedUnitsIndex == 0)
+            if (p.NumOfSelectedUnits == 0)
                 return;
 
             // The panel top sits 100 px above the bottom of the screen, so it follows the screen
@@ -122,7 +122,7 @@ namespace MoonGate.gui
             spriteBatch.Draw(unitsInfo, new Vector2(150, screenSize.Y-100), Color.White);        
 
             // A single unit is drawn on the middle row with its own offsets, 180 and 260.
-            if (p.selectedUnitsIndex == 1)
+            if (p.NumOfSelectedUnits == 1)
             {
                 spriteBatch.DrawString(gunplay, p.selectedUnits[0].Gid, new Vector2(180, screenSize.Y-60), Color.White);
                 // Health is read as a fraction; 0.756 shows as "HP 75 %" because the cast
@@ -131,34 +131,34 @@ namespace MoonGate.gui
             }
             else
             {
-                if (p.selectedUnitsIndex > 0)
+                if (p.NumOfSelectedUnits > 0)
                 {
                     spriteBatch.DrawString(gunplay, p.selectedUnits[0].Gid, new Vector2(170, screenSize.Y - 80), Color.White);
                     spriteBatch.DrawString(gunplay, "HP " + (int)(p.selectedUnits[0].Health * 100) + " %", new Vector2(250, screenSize.Y - 80), Color.Tan);
                 }
-                if (p.selectedUnitsIndex > 1)
+                if (p.NumOfSelectedUnits > 1)
                 {
                     spriteBatch.DrawString(gunplay, p.selectedUnits[1].Gid, new Vector2(170, screenSize.Y - 60), Color.White);
                     spriteBatch.DrawString(gunplay, "HP " + (int)(p.selectedUnits[1].Health * 100) + " %", new Vector2(250, screenSize.Y - 60), Color.Tan);
                 }
-                if (p.selectedUnitsIndex > 2)
+                if (p.NumOfSelectedUnits > 2)
                 {
                     spriteBatch.DrawString(gunplay, p.selectedUnits[2].Gid, new Vector2(170, screenSize.Y - 40), Color.White);
                     spriteBatch.DrawString(gunplay, "HP " + (int)(p.selectedUnits[2].Health * 100) + " %", new Vector2(250, screenSize.Y - 40), Color.Tan);
                 }
                 // From the fourth unit on, the text moves to the second column; selections past
                 // six are not listed.
-                if (p.selectedUnitsIndex > 3)
+                if (p.NumOfSelectedUnits > 3)
                 {
                     spriteBatch.DrawString(gunplay, p.selectedUnits[3].Gid, new Vector2(340, screenSize.Y - 80), Color.White);
                     spriteBatch.DrawString(gunplay, "HP " + (int)(p.selectedUnits[3].Health * 100) + " %", new Vector2(420, screenSize.Y - 80), Color.Tan);
                 }
-                if (p.selectedUnitsIndex > 4)
+                if (p.NumOfSelectedUnits > 4)
                 {
                     spriteBatch.DrawString(gunplay, p.selectedUnits[4].Gid, new Vector2(340, screenSize.Y - 60), Color.White);
                     spriteBatch.DrawString(gunplay, "HP " + (int)(p.selectedUnits[4].Health * 100) + " %", new Vector2(420, screenSize.Y - 60), Color.Tan);
                 }
-                if (p.selectedUnitsIndex > 5)
+                if (p.NumOfSelectedUnits > 5)
                 {
                     spriteBatch.DrawString(gunplay, p.selectedUnits[5].Gid, new Vector2(340, screenSize.Y - 40), Color.White);
                     spriteBatch.DrawString(gunplay, "HP " + (int)(p.selectedUnits[5].Health * 100) + " %", new Vector2(420, screenSize.Y - 40), Color.Tan);                    

@@ -18,7 +18,7 @@ namespace MoonGate.gui
         /// </summary>
         private Rectangle rec = new Rectangle(0, 0, 180, 180);
         private Vector2 screenSize;
-        private Vector2 tmp = new Vector2();
+        private Vector2 drawPos = new Vector2();
         private IRTSCamera camcom;
         private Vector2[] cameraFPoints = new Vector2[4];
 
@@ -62,21 +62,21 @@ namespace MoonGate.gui
         
         public void Draw(SpriteBatch batch)
         {
-            tmp.X = 0;
-            tmp.Y = screenSize.Y - 180;
-            batch.Draw(map, tmp, rec, Color.White);
-            tmp.X = 75 + camcom.getCameraPosition.X / ratio;
+            drawPos.X = 0;
+            drawPos.Y = screenSize.Y - 180;
+            batch.Draw(map, drawPos, rec, Color.White);
+            drawPos.X = 75 + camcom.getCameraPosition.X / ratio;
             // World origin maps to (75, screenSize.Y - 75), and each world unit moves the marker
             // 1/ratio pixels.
-            tmp.Y = screenSize.Y - 75 + camcom.getCameraPosition.Z / ratio;
+            drawPos.Y = screenSize.Y - 75 + camcom.getCameraPosition.Z / ratio;
 
-            batch.Draw(mmap_camera, tmp, new Color(0, 0, 0, 128));
+            batch.Draw(mmap_camera, drawPos, new Color(0, 0, 0, 128));
 
-            foreach (KeyValuePair<int, GameObject> ar in CMDGateway.players[CMDGateway.hpref].Assets)
+            foreach (KeyValuePair<int, GameObject> asset in CMDGateway.players[CMDGateway.hpref].Assets)
             {
-                tmp.X = 75 + ar.Value.Pos.X / ratio;
-                tmp.Y = screenSize.Y - 75 + ar.Value.Pos.Z / ratio;
-                batch.Draw(mmap_friendly, tmp, Color.White);
+                drawPos.X = 75 + asset.Value.Pos.X / ratio;
+                drawPos.Y = screenSize.Y - 75 + asset.Value.Pos.Z / ratio;
+                batch.Draw(mmap_friendly, drawPos, Color.White);
 
             }
 
@@ -88,9 +88,9 @@ namespace MoonGate.gui
                 {
                     // The 2-pixel offsets put the centre of the 4x4 enemy marker on the unit's
                     // position.
-                    tmp.X = 73 + go.Pos.X / ratio;
-                    tmp.Y = screenSize.Y - 77 + go.Pos.Z / ratio;
-                    batch.Draw(mmap_enemy, tmp, Color.White);
+                    drawPos.X = 73 + go.Pos.X / ratio;
+                    drawPos.Y = screenSize.Y - 77 + go.Pos.Z / ratio;
+                    batch.Draw(mmap_enemy, drawPos, Color.White);
                 }
 
             }

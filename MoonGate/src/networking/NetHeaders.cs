@@ -1,8 +1,8 @@
 namespace MoonGate.networking
 {
     /// <summary>
-    /// Message kind sent first in every packet; the order matters because the values are sent as
-    /// numbers, so both clients must share this enum.
+    /// Message kind sent first in every packet, as the member's name (ToString), so both clients
+    /// must share these names.
     /// </summary>
     public enum NetHeaders
     {

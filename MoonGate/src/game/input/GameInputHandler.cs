@@ -53,7 +53,7 @@ namespace MoonGate.game.input
         /// </summary>
         Vector2 startDrag = new Vector2(-99, -99);
 
-        private readonly Moongate.game.players.HPlayer hp;
+        private readonly HPlayer humanPlayer;
 
         private KeyboardState currentKeyboardState;
 
@@ -90,7 +90,7 @@ namespace MoonGate.game.input
 
             // Needs the player list and hpref to be filled already, which happens in
             // PropsManager.Init.
-            hp = (Moongate.game.players.HPlayer)CMDGateway.players[CMDGateway.hpref];
+            humanPlayer = (HPlayer)CMDGateway.players[CMDGateway.hpref];
         }
 
         #endregion Constructor
@@ -103,11 +103,7 @@ namespace MoonGate.game.input
         /// </summary>
         public void HandleInput()
         {
-            bool condition = true;
-
-            condition = !MoonGate.components.ConsoleMenu.active;
-      
-            if (condition)
+            if (!ConsoleMenu.active)
             {
               currentKeyboardState = Keyboard.GetState();
               currentMouseState = Mouse.GetState();
@@ -134,7 +130,7 @@ namespace MoonGate.game.input
             }
             // A with nothing selected and the left trigger released picks the unit at screen
             // centre. The centre stands in for the mouse cursor on a gamepad.
-            if (hp.NumOfSelectedUnits == 0 && currentGamePadState.Triggers.Left == 0 && currentGamePadState.Buttons.A == ButtonState.Pressed
+            if (humanPlayer.NumOfSelectedUnits == 0 && currentGamePadState.Triggers.Left == 0 && currentGamePadState.Buttons.A == ButtonState.Pressed
             && prevGamePadState.Buttons.A == ButtonState.Released)
             {
                 SelectSingleUnit(MathUtils.CalculateCursorRay(graphics.GraphicsDevice, camcom.getProjection,
@@ -263,7 +259,7 @@ namespace MoonGate.game.input
         void DeselectAllUnits()
         {
             // Passing null with true is what clears the selection here.
-            hp.SetSelected(null, true);
+            humanPlayer.SetSelected(null, true);
         }
 
         #region Command Functions
@@ -342,17 +338,17 @@ namespace MoonGate.game.input
         */
         void Move(Vector3 position)
         {
-            var movcom = new List<MoveCommand>();
-            bool clr_queue = true;
+            var moveCommands = new List<MoveCommand>();
+            bool clearQueue = true;
 
             // Holding Left Shift keeps queued commands, so the new move is added to them instead
             // of replacing them.
             if(currentKeyboardState.IsKeyDown(Keys.LeftShift))
             {
-                clr_queue = false;
+                clearQueue = false;
             }
 
-            MovingType t;
+            MovingType movingType;
             foreach (var asset in CMDGateway.players[CMDGateway.hpref].Assets)
             {
                 // Buildings never move, even when selected.
@@ -361,28 +357,28 @@ namespace MoonGate.game.input
                 
                 if (asset.Value.Selected)
                 {
-                    t = MovingType.PathSmooth;
+                    movingType = MovingType.PathSmooth;
 
                     // Helicopters fly straight; ground units use smoothed paths.
                     if (asset.Value is HeliUnit)
-                        t = MovingType.Linear;
+                        movingType = MovingType.Linear;
 
                     // dst is a Vector2 holding world X and Z; height is dropped.
-                    movcom.Add((MoveCommand)MGResources.pool.GetComm(CommandType.MOVE,
-                        asset.Value.Id, t, 
-                        new Vector2(position.X, position.Z), clr_queue, true));
+                    moveCommands.Add((MoveCommand)MGResources.pool.GetComm(CommandType.MOVE,
+                        asset.Value.Id, movingType, 
+                        new Vector2(position.X, position.Z), clearQueue, true));
                 }
             }
 
             // A single unit goes to the exact clicked point. Groups are spread out so they do not
             // all aim for one spot.
-            if (movcom.Count == 1)
+            if (moveCommands.Count == 1)
             {
-                CMDGateway.AddCommand(movcom[0]);
+                CMDGateway.AddCommand(moveCommands[0]);
             }
             else
             {
-                for (int i = 0; i < movcom.Count; i++)
+                for (int i = 0; i < moveCommands.Count; i++)
                 {
                     // The offset depends on the list index modulo 8, so index 8 gets the same
                     // offset as index 0. With a click at (100, 50), unit 0 goes to (108, 50), unit
@@ -391,46 +387,46 @@ namespace MoonGate.game.input
                     {
                         case 0:
                             {
-                                movcom[i].dst += new Vector2(8, 0);
+                                moveCommands[i].dst += new Vector2(8, 0);
                                 break;
                             }
                         case 1:
                             {
-                                movcom[i].dst -= new Vector2(8, 0);
+                                moveCommands[i].dst -= new Vector2(8, 0);
                                 break;
                             }
                         case 2:
                             {
-                                movcom[i].dst += new Vector2(0, 8);
+                                moveCommands[i].dst += new Vector2(0, 8);
                                 break;
                             }
                         case 3:
                             {
-                                movcom[i].dst -= new Vector2(0, 8);
+                                moveCommands[i].dst -= new Vector2(0, 8);
                                 break;
                             }
                         case 4:
                             {
-                                movcom[i].dst += new Vector2(8, 8);
+                                moveCommands[i].dst += new Vector2(8, 8);
                                 break;
                             }
                         case 5:
                             {
-                                movcom[i].dst -= new Vector2(8, 8);
+                                moveCommands[i].dst -= new Vector2(8, 8);
                                 break;
                             }
                         case 6:
                             {
-                                movcom[i].dst += new Vector2(8, -8);
+                                moveCommands[i].dst += new Vector2(8, -8);
                                 break;
                             }
                         case 7:
                             {
-                                movcom[i].dst -= new Vector2(8, -8);
+                                moveCommands[i].dst -= new Vector2(8, -8);
                                 break;
                             }
                     }
-                    CMDGateway.AddCommand(movcom[i]);
+                    CMDGateway.AddCommand(moveCommands[i]);
                 }
             }
         }
@@ -465,13 +461,13 @@ namespace MoonGate.game.input
 
                         if (cursorRay.Intersects(bs).HasValue)
                         {
-                            hp.SetSelected(asset.Value, true);
+                            humanPlayer.SetSelected(asset.Value, true);
                             return;
                         }
                     }
 
                     // A click that hits nothing clears the selection.
-                    hp.SetSelected(null, true);
+                    humanPlayer.SetSelected(null, true);
                     break;
                 }
             }
@@ -502,7 +498,7 @@ namespace MoonGate.game.input
                         // An identity world matrix is used because Pos is already in world space.
                         var screenSpace = graphics.GraphicsDevice.Viewport.Project(asset.Value.Pos,
                                 camcom.getProjection, camcom.getView,
-                                Matrix.CreateTranslation(Vector3.Zero));
+                                Matrix.Identity);
                         if (screenSpace.X >= startDrag.X
                             && screenSpace.X <= stopDrag.X
                             && screenSpace.Y >= startDrag.Y
@@ -510,7 +506,7 @@ namespace MoonGate.game.input
                         {
                             // Passed false for each hit, after the clear above, as the box gathers
                             // many units.
-                            hp.SetSelected(asset.Value, false);
+                            humanPlayer.SetSelected(asset.Value, false);
                         }
                     }
                     break;
@@ -522,7 +518,7 @@ namespace MoonGate.game.input
 
         #endregion Private Functions
 
-        #region Extended funcitonality...
+        #region Extended functionality...
 
         /// <summary>
         /// Level test, true every frame the key or button is held.

@@ -40,21 +40,21 @@ namespace Moongate.game.players
 					values.Enqueue(value);
 				}
 			}
-   			GameObject attackMe;
+   			GameObject target;
     		if (objectsOfInterest.Count > 0)
             {
                 foreach (VisibleObject vObj in objectsOfInterest) {
-                		CMDGateway.players[vObj.player].Assets.TryGetValue(vObj.assetKey,out attackMe);
-                    	if (attackMe == null) continue;
-						foreach (KeyValuePair<int, GameObject> kv in assets)
+                		CMDGateway.players[vObj.player].Assets.TryGetValue(vObj.assetKey,out target);
+                    	if (target == null) continue;
+						foreach (KeyValuePair<int, GameObject> asset in assets)
 						{
-							if(keys.Contains(kv.Key))continue;
+							if(keys.Contains(asset.Key))continue;
 							// Any own unit within 50 world units of a visible enemy is ordered to
 							// attack it and then held back for 5 seconds.
-							if (Vector3.Distance(kv.Value.Pos, attackMe.Pos) < 50)
+							if (Vector3.Distance(asset.Value.Pos, target.Pos) < 50)
 							{
-								CMDGateway.AddCommand(MGResources.pool.GetComm(CommandType.ATTACK, kv.Value.Id, attackMe.Id));
-								keys.Enqueue(kv.Key);
+								CMDGateway.AddCommand(MGResources.pool.GetComm(CommandType.ATTACK, asset.Value.Id, target.Id));
+								keys.Enqueue(asset.Key);
 								values.Enqueue(5);
 							}
 						}

@@ -18,11 +18,6 @@ namespace Moongate.game.players
         }
 
         /// <summary>How many units are selected.</summary>
-        public int selectedUnitsIndex
-        {
-            get { return selectedUnits.Count; }
-        }
-
         public int NumOfSelectedUnits
         {
             get { return selectedUnits.Count; }

@@ -35,11 +35,11 @@ namespace Moongate.game.players
         /// Coordinates are truncated to tile indices. Both axes are checked against dimension 0, so
         /// the map is treated as square, and any tile outside it reads as 0 (unseen).
         /// </summary>
-        public byte OnTile(float x, float y)
+        public byte OnTile(float y, float x)
         {
-            if (x < 0 || y < 0 || x >= visibilityMap.GetUpperBound(0) || y >= visibilityMap.GetUpperBound(0))
+            if (y < 0 || x < 0 || y >= visibilityMap.GetUpperBound(0) || x >= visibilityMap.GetUpperBound(0))
                 return 0;
-            return visibilityMap[(int)x, (int)y];
+            return visibilityMap[(int)y, (int)x];
         }
 
         
@@ -225,22 +225,22 @@ namespace Moongate.game.players
                 r = (byte)MathHelper.Max(0, visibilityMap.GetUpperBound(0) - 1 - yStart);
             }
 
-            for (int y = xStart; y < xStart + r; ++y)
-                for (int x = yStart; x < yStart + r; ++x)
+            for (int x = xStart; x < xStart + r; ++x)
+                for (int y = yStart; y < yStart + r; ++y)
                 {
 
                     // Counts saturate: adding stops at 255 so a byte never wraps to 0, and
                     // removing stops at 0. Once a count has saturated, an add and a later remove
                     // no longer cancel exactly.
-                    if (add && visibilityMap[x, y] <= byte.MaxValue - 1)
+                    if (add && visibilityMap[y, x] <= byte.MaxValue - 1)
                     {
-                        if (x >= 0 && y >= 0 && x < visibilityMap.GetUpperBound(0) && y < visibilityMap.GetUpperBound(0))
-                            visibilityMap[x, y]++;
+                        if (y >= 0 && x >= 0 && y < visibilityMap.GetUpperBound(0) && x < visibilityMap.GetUpperBound(0))
+                            visibilityMap[y, x]++;
                     }
-                    else if (!add && visibilityMap[x, y] > 0)
+                    else if (!add && visibilityMap[y, x] > 0)
                     {
-                        if (x >= 0 && y >= 0 && x < visibilityMap.GetUpperBound(0) && y < visibilityMap.GetUpperBound(0))
-                            visibilityMap[x, y]--;
+                        if (y >= 0 && x >= 0 && y < visibilityMap.GetUpperBound(0) && x < visibilityMap.GetUpperBound(0))
+                            visibilityMap[y, x]--;
                     }
                 }
 
