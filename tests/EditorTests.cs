@@ -17,7 +17,7 @@ using Xunit;
 
 namespace MoonGate.Tests
 {
-    /// <summary>The map editor (issue 6), driven through the started game and its editor window.</summary>
+    /// <summary>The map editor, driven through the started game and its editor window.</summary>
     [Collection("Game")]
     public class EditorTests
     {
@@ -98,7 +98,7 @@ namespace MoonGate.Tests
             Assert.Equal(Vector4.UnitZ, weights);
         }
 
-        /// <summary>A click held on the editor window paints nothing behind it; one in the game window paints again (issue 12).</summary>
+        /// <summary>A click held on the editor window paints nothing behind it; one in the game window paints again.</summary>
         [Fact]
         public void AClickHeldOnTheEditorWindowPaintsNothingAndOneInTheGameWindowPaintsAgain()
         {
@@ -255,7 +255,7 @@ namespace MoonGate.Tests
 
         /// <summary>
         /// Once the editor window has been clicked, a click in the game window gives it back the
-        /// focus, so Escape saves and quits (issue 12).
+        /// focus, so Escape saves and quits.
         /// </summary>
         [Fact]
         public void EscapeAfterTheEditorWindowWasClickedSavesOnceTheGameWindowIsClicked()

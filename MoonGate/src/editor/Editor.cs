@@ -27,7 +27,7 @@ namespace MoonGate.editor
         static bool active = false;
 
         //input handler
-        static EditorInputHandler eih;
+        static EditorInputHandler inputHandler;
 
         public static bool Active { get { return active; } set { active = value; } }
         public static bool FormActive { get { return form.FormActivated; } }
@@ -56,7 +56,7 @@ namespace MoonGate.editor
             form.changeModeCallback = ChangeModeCallbackFn;
             form.addGhostCallback = AddGhostCallbackFn;
             form.addUnitCallback = AddUnitCallbackFn;
-            eih = new EditorInputHandler(graphics, camcom, dynter);
+            inputHandler = new EditorInputHandler(graphics, camcom, dynter);
         }
         /**
          * Update
@@ -72,7 +72,7 @@ namespace MoonGate.editor
                 {
                     // Each frame the ghost follows the terrain point under the mouse, found by
                     // casting a ray from the cursor through the camera's projection and view.
-                    env.SetPos(_dynter.PickTerrain(MathUtils.CalculateCursorRay(_graphics.GraphicsDevice, _camcom.getProjection, _camcom.getView, new Vector2(eih.currentMouseState.X, eih.currentMouseState.Y))));
+                    env.SetPos(_dynter.PickTerrain(MathUtils.CalculateCursorRay(_graphics.GraphicsDevice, _camcom.getProjection, _camcom.getView, new Vector2(inputHandler.currentMouseState.X, inputHandler.currentMouseState.Y))));
                 }
             }
         }
@@ -116,7 +116,7 @@ namespace MoonGate.editor
 
             // Mode and env are passed by ref so the input handler can switch modes or replace or
             // clear the ghost; the unit values are the last ones sent by the form.
-            eih.HandleInput(ref mode, ref env,unitID, unitGID, unitRot);
+            inputHandler.HandleInput(ref mode, ref env,unitID, unitGID, unitRot);
         }
         public static void RemoveEnviro(Vector2 position, bool notify)
         {

@@ -66,20 +66,20 @@ namespace MoonGate.editor
             {
                 if (env != null)
                 {
-                    Vector3 pos;
+                    Vector3 rot;
                     // W and Q rotate the object by 0.05 on every frame they are held, so the turn
                     // speed depends on the frame rate.
                     if (currentKeyboardState.IsKeyDown(Keys.W))
                     {
-                        pos = env.Rot;
-                        pos.Y = pos.Y + 0.05f;
-                        env.Rot = pos;
+                        rot = env.Rot;
+                        rot.Y = rot.Y + 0.05f;
+                        env.Rot = rot;
                     }
                     if (currentKeyboardState.IsKeyDown(Keys.Q))
                     {
-                        pos = env.Rot;
-                        pos.Y = pos.Y - 0.05f;
-                        env.Rot = pos;
+                        rot = env.Rot;
+                        rot.Y = rot.Y - 0.05f;
+                        env.Rot = rot;
                     }
                 }
             }
@@ -141,12 +141,12 @@ namespace MoonGate.editor
                     prevMouseState.LeftButton == ButtonState.Released && !String.IsNullOrEmpty(unitGID))
                 {
                     var mousePosition = new Vector2(currentMouseState.X, currentMouseState.Y);
-                    Ray nearSource = MathUtils.CalculateCursorRay(
+                    Ray cursorRay = MathUtils.CalculateCursorRay(
                         graphics.GraphicsDevice, camcom.getProjection, camcom.getView,
                         mousePosition);
                     // The cursor ray is cast onto the terrain, and only X and Z of the hit are
                     // used as the ground position.
-                    var pos = dynter.PickTerrain(nearSource);
+                    var pos = dynter.PickTerrain(cursorRay);
                     var build = new MoonGate.game.BuildCommand(unitID, unitGID, new Vector2(pos.X, pos.Z), unitRot);
                     MoonGate.game.CMDGateway.AddCommand(build);
                     Editor.Form.StoreUnit(unitID, unitGID, new Vector2(pos.X, pos.Z), unitRot);

@@ -8,7 +8,7 @@ namespace MoonGate.game.animations
 {
 	public abstract class AniMesh
 	{
-		protected bool settarget = false;
+		protected bool forcedTarget = false;
 		
 		public abstract void GetBTI(ref BonesTransformInfo bti);
 		public abstract void Update(GameObject go, float ElapsedTime, ref List<VisibleObject> objectsOfInterest, Vector3 position, ref double mainDirection);

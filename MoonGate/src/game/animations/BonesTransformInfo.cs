@@ -50,12 +50,12 @@ namespace MoonGate.game.animations
         /// <summary>
         /// Dequeues one entry. Check HasNext first, since calling this on an empty list throws.
         /// </summary>
-        public void Get(ref string bone, ref Vector3 rotation, ref TransformType type)
+        public void Get(ref string bone, ref Vector3 values, ref TransformType type)
         {
             if (transforms.Count > 0)
             {                
                 bone = bones.Dequeue();
-                rotation = transforms.Dequeue();                
+                values = transforms.Dequeue();                
                 type = transfType.Dequeue();
             }
             else

@@ -81,9 +81,9 @@ namespace Moongate.game.objects
 		private void MovePath(IDynamicTerrain dynter)
 		{
 		    Vector3 backup;
-			if (smoothBool)
+			if (firstMoveUpdate)
 			{
-				smoothBool = false;
+				firstMoveUpdate = false;
 				positionPrevious = positionCurrent;
 				positionCurrent = positionStart;
 				position = new Vector3(positionCurrent.X, dynter.GetHeightAt(new Vector2(positionCurrent.X, positionCurrent.Y)),
@@ -91,7 +91,7 @@ namespace Moongate.game.objects
 				direction = rotation.Y = (float) actualDirection;
 			}
 			else{
-				MathUtils.Turn(ref actualDirection, ref direction, turnSpeed, (float) ElapsedTime);
+				MathUtils.Turn(ref actualDirection, ref direction, turnSpeed, ElapsedTime);
 				if (Math.Abs(MathUtils.WrapAngle(direction - actualDirection)) > 0.2f)
 				{
 					rotation.Y = (float) actualDirection;
@@ -134,9 +134,9 @@ namespace Moongate.game.objects
 
 		private void MoveLinear(IDynamicTerrain dynter)
 		{
-			if (smoothBool)
+			if (firstMoveUpdate)
 			{
-				smoothBool = false;
+				firstMoveUpdate = false;
 				positionPrevious = positionCurrent;
 				positionCurrent = MathUtils.Linear(positionStart, positionDestination, time);
 				position = new Vector3(positionCurrent.X,

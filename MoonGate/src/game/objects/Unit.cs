@@ -20,7 +20,7 @@ namespace Moongate.game.objects
 	{
 		protected CollisionBox cb = new CollisionBox(0f, 0f);
 		protected MovingType movingStatus = MovingType.None;
-		protected bool smoothBool = true;
+		protected bool firstMoveUpdate = true;
 
 		#region Fields
 		Vector3 cp1;
@@ -97,21 +97,21 @@ namespace Moongate.game.objects
 		protected void ProcessNextCommand(IDynamicTerrain dynter)
 		{
 			haltEverything = false;
-			Command tmp = unitCommands.Dequeue();
-			if (tmp is MoveCommand)
+			Command cmd = unitCommands.Dequeue();
+			if (cmd is MoveCommand)
 			{
-				MoveCommand mc = ((MoveCommand) tmp);
+				MoveCommand mc = (MoveCommand) cmd;
 				lastMC = mc;
 				// Converts world XZ to path-grid cells with the grid centre at world origin. For
 				// example, upper bound 255 gives centre cell 128; a 16-unit cell puts world X 32
 				// at cell 130.
-				int tempPMM = (CMDGateway.pathMap.GetUpperBound(0) + 1) / 2;
-				int tempPDif = (int) (dynter.getTerrainSize().X * dynter.getRenderedTerrainSizeR().X /
+				int centreCell = (CMDGateway.pathMap.GetUpperBound(0) + 1) / 2;
+				int cellSize = (int) (dynter.getTerrainSize().X * dynter.getRenderedTerrainSizeR().X /
 				                      CMDGateway.pathMap.GetUpperBound(0));
-				int ssx = (int) (tempPMM + positionCurrent.X / tempPDif);
-				int ssz = (int) (tempPMM + positionCurrent.Y / tempPDif);
-				int esx = (int) (tempPMM + mc.dst.X / tempPDif);
-				int esz = (int) (tempPMM + mc.dst.Y/ tempPDif);
+				int ssx = (int) (centreCell + positionCurrent.X / cellSize);
+				int ssz = (int) (centreCell + positionCurrent.Y / cellSize);
+				int esx = (int) (centreCell + mc.dst.X / cellSize);
+				int esz = (int) (centreCell + mc.dst.Y/ cellSize);
 				// A stationary ground unit registers a path change with flag 1 at its position
 				// before pathing. The flag-0 call on failure or StopMoving registers it again.
 				if(movingStatus==MovingType.None&&ocat==ObjectCategory.GROUND)Moongate.system.pathfinder.PathFindManager.RegisterPathChange(position,gid,1);
@@ -177,8 +177,8 @@ namespace Moongate.game.objects
 			}
 			// Attacking stops movement; MoveNot then re-issues moves while the target is out of
 			// range.
-			if (tmp is AttackCommand) { 
-				SetTarget(tmp.val2);
+			if (cmd is AttackCommand) { 
+				SetTarget(cmd.val2);
 				StopMoving();
 			}
 		}
@@ -188,8 +188,8 @@ namespace Moongate.game.objects
 		/// </summary>
 		protected bool CheckForCollision()
 		{
-			foreach(var going in CMDGateway.players[CMDGateway.hpref].Assets) {
-				if(UnitCollision(going.Value))return true;
+			foreach(var asset in CMDGateway.players[CMDGateway.hpref].Assets) {
+				if(UnitCollision(asset.Value))return true;
 			}
 			int i;
 			for(i=0;i<CMDGateway.players[CMDGateway.hpref].objectsOfInterest.Count;i++){

@@ -7,8 +7,8 @@ namespace MoonGate.game.animations.weapons
 {
     class Heli : Weapon
     {
-        private Vector3 rotation2 = new Vector3(0, 0, 0);
-        public Heli() : base()
+        private Vector3 rotation2 = Vector3.Zero;
+        public Heli()
         {
           
         }

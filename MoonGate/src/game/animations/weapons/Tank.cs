@@ -71,18 +71,18 @@ namespace MoonGate.game.animations.weapons
             // With no target, the turret turns back toward direction 0.
             if (direction == 0 && target == null)
             {
-                val = rotation.X;
-                tmp = direction;
-                MathUtils.Turn(ref val, ref tmp, tSpeed, ElapsedTime);
-                rotation.X = (float)val;
-                direction = tmp;
+                currentAngle = rotation.X;
+                targetAngle = direction;
+                MathUtils.Turn(ref currentAngle, ref targetAngle, tSpeed, ElapsedTime);
+                rotation.X = (float)currentAngle;
+                direction = targetAngle;
                 return;
             }
             else if (target != null) // go after the target
             {
                 bool complete = TurnGun(go);
 
-                if (settarget && complete)
+                if (forcedTarget && complete)
                 {
                     //attention, specific cast!!
                     ((StandardUnit)go).StopMoving();

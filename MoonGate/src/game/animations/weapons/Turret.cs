@@ -79,7 +79,7 @@ namespace MoonGate.game.animations.weapons
                 if (go == null)
                 {
                     this.target = null;
-                    this.settarget = false;
+                    this.forcedTarget = false;
                     this.direction = 0.0;
                     return;
                 }
@@ -89,13 +89,13 @@ namespace MoonGate.game.animations.weapons
                 {
                     // A forced target keeps being tracked even out of range. Only an automatic
                     // target is released when it leaves range.
-                    if (Vector3.Distance(position, go.Pos) <= this.fireDist || this.settarget)
+                    if (Vector3.Distance(position, go.Pos) <= this.fireDist || this.forcedTarget)
                     {
                         this.targetsLastPos = go.Pos;
                         this.direction = Math.Atan2(go.Pos.X - position.X, go.Pos.Z - position.Z);
                         this.myLastPos = position;
                     }
-                    else if (!this.settarget)
+                    else if (!this.forcedTarget)
                     {
                         this.target = null;
                         this.direction = 0.0;
@@ -108,20 +108,20 @@ namespace MoonGate.game.animations.weapons
             if (this.target == null)
             {
                 // No target, turn back to the rest position
-                this.val = this.rotation.X;
-                this.tmp = this.direction;
-                // Turn can change tmp, so it is written back into direction afterward.
-                MathUtils.Turn(ref this.val, ref this.tmp, this.tSpeed, ElapsedTime);
-                this.rotation.X = (float)this.val;
-                this.direction = this.tmp;
+                this.currentAngle = this.rotation.X;
+                this.targetAngle = this.direction;
+                // Turn can change targetAngle, so it is written back into direction afterward.
+                MathUtils.Turn(ref this.currentAngle, ref this.targetAngle, this.tSpeed, ElapsedTime);
+                this.rotation.X = (float)this.currentAngle;
+                this.direction = this.targetAngle;
             }
             else if (Math.Abs(MathUtils.WrapAngle(this.rotation.X - this.direction)) <= .05f)
             {
                 // Aimed at the target, fire if reloaded and still in range
-                if (!this.settarget && this.reload != this.reloadTime)
+                if (!this.forcedTarget && this.reload != this.reloadTime)
                     return;
 
-                if (this.settarget && (this.reload != this.reloadTime || Vector3.Distance(position, go.Pos) > this.fireDist))
+                if (this.forcedTarget && (this.reload != this.reloadTime || Vector3.Distance(position, go.Pos) > this.fireDist))
                     return;
 
                 // The bullet starts at the turret position, not at a bone position, and heads to
@@ -134,11 +134,11 @@ namespace MoonGate.game.animations.weapons
             else
             {
                 // Keep turning towards the target
-                this.val = this.rotation.X;
-                this.tmp = this.direction;
-                MathUtils.Turn(ref this.val, ref this.tmp, this.tSpeed, ElapsedTime);
-                this.rotation.X = (float)this.val;
-                this.direction = this.tmp;
+                this.currentAngle = this.rotation.X;
+                this.targetAngle = this.direction;
+                MathUtils.Turn(ref this.currentAngle, ref this.targetAngle, this.tSpeed, ElapsedTime);
+                this.rotation.X = (float)this.currentAngle;
+                this.direction = this.targetAngle;
             }
         }
 

@@ -14,7 +14,7 @@ namespace MoonGate.game.animations.weapons
     // Abstract to define the main core of all weapons funcionality
     abstract class Weapon : AniMesh
     {
-        protected Vector3 incomPosition = new Vector3(0f, 0f, 0f);
+        protected Vector3 incomPosition = Vector3.Zero;
         protected AttackType atype;
         protected BulletDefinition bd;
         protected double direction;
@@ -30,10 +30,10 @@ namespace MoonGate.game.animations.weapons
         protected VisibleObject target;
         protected GameObject targetGO;
         protected Vector3 targetsLastPos;
-        protected double tmp;
+        protected double targetAngle;
         protected float tSpeed;
         protected float updateHold;
-        protected double val;
+        protected double currentAngle;
         protected Vector3 rotation = Vector3.Zero;
 
         /// <summary>
@@ -65,11 +65,11 @@ namespace MoonGate.game.animations.weapons
             if (player == -1 || ID == -1)
             {
                 target = null;
-                this.settarget = false;
+                this.forcedTarget = false;
             }
             else
             {
-                this.settarget = true;
+                this.forcedTarget = true;
 
                 // An existing VisibleObject is reused and changed in place, so every holder of
                 // that reference sees the new player and ID.
@@ -133,7 +133,7 @@ namespace MoonGate.game.animations.weapons
             if (this.targetGO == null)
             {
                 target = null;
-                this.settarget = false;
+                this.forcedTarget = false;
                 this.direction = 0.0f;
                 return false;
             }
@@ -141,9 +141,9 @@ namespace MoonGate.game.animations.weapons
             // If the target and where you are at last update has CHANGED
             if (targetsLastPos != targetGO.Pos || this.incomPosition != myLastPos)
             {
-                // A forced target (settarget) is followed at any distance. Only an automatically
+                // A forced target is followed at any distance. Only an automatically
                 // chosen target is dropped once it leaves range.
-                if (Vector3.Distance(this.incomPosition, targetGO.Pos) <= fireDist || this.settarget)
+                if (Vector3.Distance(this.incomPosition, targetGO.Pos) <= fireDist || this.forcedTarget)
                 {
                     this.targetsLastPos = this.targetGO.Pos;
                     this.direction = Math.Atan2(targetGO.Pos.X - this.incomPosition.X, this.targetGO.Pos.Z - this.incomPosition.Z);
@@ -152,7 +152,7 @@ namespace MoonGate.game.animations.weapons
                 }
                 else
                 {
-                    if (!settarget)
+                    if (!forcedTarget)
                     {
                         target = null;
                         this.direction = 0.0f;
@@ -177,21 +177,18 @@ namespace MoonGate.game.animations.weapons
                 rotation.X = (float)(this.sumRotations + this.direction);
 
                 // if theres some Fire delay and if it cant shoot, then dont lock the rotation
-                if (this.Fire(sourceGO, this.targetGO))
-                    return true;
-                else
-                    return false;
+                return this.Fire(sourceGO, this.targetGO);
             }
             else
             {
                 // Variables are Doubles, but rotation is float, so need to save them, and convert the
                 // rotation var into a temporal one, this prevents the game from locking up at Turn();
-                this.val = rotation.X;
+                this.currentAngle = rotation.X;
                 // sumRotations is added because the gun's angle also includes the rotation of
                 // whatever carries it.
-                this.tmp = this.sumRotations + this.direction;
-                MathUtils.Turn(ref this.val, ref this.tmp, this.tSpeed, this.elapsedTime);
-                rotation.X = (float)val;
+                this.targetAngle = this.sumRotations + this.direction;
+                MathUtils.Turn(ref this.currentAngle, ref this.targetAngle, this.tSpeed, this.elapsedTime);
+                rotation.X = (float)currentAngle;
 
                 return false;
             }
@@ -202,14 +199,14 @@ namespace MoonGate.game.animations.weapons
         {
             // Not locking or reloading and successfull
             // Note: Reloading is final and locked
-            if (this.settarget == false && this.reload != this.reloadTime)
+            if (!this.forcedTarget && this.reload != this.reloadTime)
             {
                 // Firing needs reload to be exactly equal to reloadTime. Any value below it means
                 // the weapon is still reloading.
                 return false;
             }
             // Locking and reloading and successfull
-            else if (this.settarget == true && (this.reload != this.reloadTime || Vector3.Distance(this.incomPosition, targetGO.Pos) > this.fireDist)) 
+            else if (this.forcedTarget && (this.reload != this.reloadTime || Vector3.Distance(this.incomPosition, targetGO.Pos) > this.fireDist)) 
             {
                 // A forced target can be out of range, so range is checked again here before
                 // firing at it.

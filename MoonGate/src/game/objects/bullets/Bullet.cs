@@ -32,7 +32,7 @@ namespace Moongate.game.objects.bullets
 		Vector3 middle;
 		MoonGate.system.Curve3D trajectory;
 		
-		Vector3 tmp;
+		Vector3 nextPosition;
 		
 		public MortarBullet(BulletDefinition bd)
 		{
@@ -77,28 +77,28 @@ namespace Moongate.game.objects.bullets
 		public override void Update(GameTime gtime)
 		{
 			time += (float)(moveSpeed * gtime.ElapsedGameTime.TotalSeconds );
-			tmp = trajectory.GetPointOnCurve(time);
+			nextPosition = trajectory.GetPointOnCurve(time);
 			
 			// Faces along the step from the last position to the new point; the matrix uses the
 			// old position before it is updated.
-			Vector3 front = tmp -position;
+			Vector3 front = nextPosition -position;
                 front.Normalize();
                 orientation.Forward = front;
                 orientation.Up = Vector3.Normalize(Vector3.Cross(front, Vector3.Right));
                 orientation.Right = Vector3.Normalize(Vector3.Cross(front, orientation.Up));
 			world = orientation * Matrix.CreateTranslation(position);
-			position = tmp;
+			position = nextPosition;
 		}
 	}
 
 	internal class DirectBullet : Bullet
 	{
 		Vector2 endPos = Vector2.Zero;
-		float endPosition;
+		float endHeight;
 		Vector2 positionCurrent = Vector2.Zero;
 		
 		Vector2 startPos = Vector2.Zero;
-		float startPosition;
+		float startHeight;
 
 		public DirectBullet(BulletDefinition bd)
 		{
@@ -122,8 +122,8 @@ namespace Moongate.game.objects.bullets
 			damage = bd.damage;
 			cb=bd.cb;
 			
-			startPosition = bd.startPosition.Y;
-			endPosition= bd.endPosition.Y;
+			startHeight = bd.startPosition.Y;
+			endHeight= bd.endPosition.Y;
 			
 			startPos = new Vector2(bd.startPosition.X,bd.startPosition.Z);
 			endPos = new Vector2(bd.endPosition.X,bd.endPosition.Z);
@@ -142,7 +142,7 @@ namespace Moongate.game.objects.bullets
 		{
 			positionCurrent = MathUtils.Linear(startPos, endPos, time);
 			position.X=positionCurrent.X;
-			position.Y = MathUtils.Linear(startPosition,endPosition, time);
+			position.Y = MathUtils.Linear(startHeight,endHeight, time);
 			position.Z=positionCurrent.Y;
 			world = orientation * Matrix.CreateTranslation(position);
 			// Dividing by the XZ distance makes time a fraction, e.g. speed 100 over 50 units

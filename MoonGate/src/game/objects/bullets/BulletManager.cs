@@ -18,8 +18,8 @@ namespace Moongate.game.objects.bullets
         /// These two shared boxes are overwritten on each check, so CalculateDamage is not
         /// reentrant.
         /// </summary>
-        private static readonly BoxCollider.CollisionBox cb = new BoxCollider.CollisionBox(0,0);
-        private static readonly BoxCollider.CollisionBox cb2 = new BoxCollider.CollisionBox(0, 0);
+        private static readonly BoxCollider.CollisionBox targetBox = new BoxCollider.CollisionBox(0,0);
+        private static readonly BoxCollider.CollisionBox bulletBox = new BoxCollider.CollisionBox(0, 0);
         public static void AddBullet(BulletDefinition bd)
         {
             bullets.Add(MGResources.pool.GetBul(bd));
@@ -31,8 +31,8 @@ namespace Moongate.game.objects.bullets
 
         private static void CalculateDamage(Bullet b)
         {
-            cb2.min = b.position + b.cb.min;
-            cb2.max = b.position + b.cb.max;
+            bulletBox.min = b.position + b.cb.min;
+            bulletBox.max = b.position + b.cb.max;
             // Every asset of every player, own units included, is tested, and each one overlapping
             // the box is damaged.
             for (int i = 0; i < MoonGate.game.CMDGateway.players.Count;i++ )
@@ -42,8 +42,8 @@ namespace Moongate.game.objects.bullets
                 // Mines have no model box and get a fixed 2×2×2 box around their position.
                 if (go.Value.Gid == "MINE")
                 {
-                    cb.min = go.Value.Pos - Vector3.One;
-                    cb.max = go.Value.Pos + Vector3.One;
+                    targetBox.min = go.Value.Pos - Vector3.One;
+                    targetBox.max = go.Value.Pos + Vector3.One;
                 }else
                 {
                     MoonGate.system.RenderManager.models.TryGetValue(go.Value.Gid, out gm);
@@ -51,10 +51,10 @@ namespace Moongate.game.objects.bullets
                     {
                         continue;
                     }
-                    cb.min = go.Value.Pos + gm.CollisionBox.min;
-                    cb.max = go.Value.Pos + gm.CollisionBox.max;
+                    targetBox.min = go.Value.Pos + gm.CollisionBox.min;
+                    targetBox.max = go.Value.Pos + gm.CollisionBox.max;
                 }
-                if (cb.BoxIntersect(cb2))
+                if (targetBox.BoxIntersect(bulletBox))
                 {
                     MoonGate.game.CMDGateway.AddCommand(MGResources.pool.GetComm(MoonGate.game.CommandType.DAMAGE, b.ID, go.Value.Id, b.damage));
                 }
