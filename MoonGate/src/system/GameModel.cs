@@ -1,5 +1,3 @@
-#define DEBUG
-
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,7 +22,7 @@ namespace MoonGate.system
         /// Absolute bone transforms. The constructor fills them from the rest pose, and animated
         /// Draw calls refresh them.
         /// </summary>
-        readonly Microsoft.Xna.Framework.Matrix[] transforms;
+        readonly Matrix[] transforms;
         readonly CollisionBox cbox;
         readonly int cboxRadius;
         readonly ModelBone[] bones;
@@ -41,14 +39,14 @@ namespace MoonGate.system
         public int HBoffset;
         int index;
         TransformType type;
-        private Point p;
-        public Point StarTemplate { get { return p; } set {p = value; } }
+        private Point starTemplate;
+        public Point StarTemplate { get { return starTemplate; } set {starTemplate = value; } }
         string bone = "";
-        Matrix helperIdent = Matrix.Identity;
+        Matrix boneOffset = Matrix.Identity;
         Vector3 rot = Vector3.Zero;
         public Dictionary<ModelMeshPart, Texture2D> effectMapping = new Dictionary<ModelMeshPart, Texture2D>();
 
-        public GameModel(Microsoft.Xna.Framework.Graphics.Model m, int radius, string[] _bones, int HBoffset, Point starTemplate)
+        public GameModel(Model m, int radius, string[] boneNames, int HBoffset, Point starTemplate)
         {
             model = m;
             this.HBoffset = HBoffset;
@@ -63,18 +61,18 @@ namespace MoonGate.system
                 cboxRadius = radius;
             }
 
-            if (_bones != null)
+            if (boneNames != null)
             {
                 boneTable = new Dictionary<string, int>(10);
-                bones = new ModelBone[_bones.Length];
-                bonesTransforms = new Matrix[_bones.Length];
-                for (int a = 0; a < _bones.Length; a++)
+                bones = new ModelBone[boneNames.Length];
+                bonesTransforms = new Matrix[boneNames.Length];
+                for (int a = 0; a < boneNames.Length; a++)
                 {
                     // Every name must exist in the model's bones. A repeated name makes
                     // boneTable.Add throw.
-                    bones[a] = m.Bones[_bones[a]];
+                    bones[a] = m.Bones[boneNames[a]];
                     bonesTransforms[a] = bones[a].Transform;
-                    boneTable.Add(_bones[a], a);
+                    boneTable.Add(boneNames[a], a);
                 }
             }
         }
@@ -153,19 +151,19 @@ namespace MoonGate.system
                 {
                     while (bti.HasNext())
                     {
-                        helperIdent = Matrix.Identity;
+                        boneOffset = Matrix.Identity;
                         bti.Get(ref bone, ref rot, ref type);
                         boneTable.TryGetValue(bone, out index);
                         if (type == TransformType.ROTATION)
-                            helperIdent *= Matrix.CreateRotationZ(rot.Z)
+                            boneOffset *= Matrix.CreateRotationZ(rot.Z)
                                 * Matrix.CreateRotationY(rot.Y)
                                 * Matrix.CreateRotationX(rot.X);
                         if (type == TransformType.TRANSLATION)
-                            helperIdent *= Matrix.CreateTranslation(rot);
+                            boneOffset *= Matrix.CreateTranslation(rot);
 
                         // The offset multiplies on the left, so it acts in the bone's own space
                         // before its rest transform.
-                        bones[index].Transform = helperIdent * bonesTransforms[index];
+                        bones[index].Transform = boneOffset * bonesTransforms[index];
 
                     }
                     // Absolute transforms are recomputed after the local changes, so child bones
@@ -203,7 +201,7 @@ namespace MoonGate.system
             bti = obj.GetBTI();
             while (bti.HasNext())
             {
-                helperIdent = Matrix.Identity;
+                boneOffset = Matrix.Identity;
                 bti.Get(ref bone, ref rot, ref type);
                 // Only bones whose name contains "turret" count. The first one found is returned.
                 if (!bone.Contains("turret"))
@@ -213,12 +211,12 @@ namespace MoonGate.system
                 
                 // Only rotations are applied here. Translation entries are not applied.
                 if (type == TransformType.ROTATION)
-                    helperIdent *= Matrix.CreateRotationZ(rot.Z)
+                    boneOffset *= Matrix.CreateRotationZ(rot.Z)
                         * Matrix.CreateRotationY(rot.Y)
                         * Matrix.CreateRotationX(rot.X);
                 
                 // As in Draw: the bone's own offset, then its parents, then the object's world.
-                bones[index].Transform = helperIdent * bonesTransforms[index];
+                bones[index].Transform = boneOffset * bonesTransforms[index];
                 model.CopyAbsoluteBoneTransformsTo(transforms);
 
                 return (transforms[bones[index].Index] * world).Translation;

@@ -43,7 +43,7 @@ namespace MoonGate.system.Utils
         /// </summary>
         public static void graphics_PreparingDeviceSettings(object sender, PreparingDeviceSettingsEventArgs e)
         {
-            e.GraphicsDeviceInformation.PresentationParameters.MultiSampleType = (MultiSampleType)(int)Settings.antiAliasValue;
+            e.GraphicsDeviceInformation.PresentationParameters.MultiSampleType = (MultiSampleType)Settings.antiAliasValue;
         }
     }
 }

@@ -30,19 +30,19 @@ namespace MoonGate.system.audio
         /// <summary>
         /// Indexed by the SoundTrack value, so this order must match that enum.
         /// </summary>
-        private static readonly string[] szSoundName = {"None", "Tank", "MachineGun", "Music01"};
+        private static readonly string[] soundNames = {"None", "Tank", "MachineGun", "Music01"};
 
         public static Cue Play(SoundTrack index)
         {
             if (index == SoundTrack.None) return null;
             // None returns no cue instead of looking up the "None" sound.
-            return soundManager.PlaySound(szSoundName[(int) index]);
+            return soundManager.PlaySound(soundNames[(int) index]);
         }
 
         public static Cue Play3D(SoundTrack index, AudioEmitter emitter)
         {
             // Unlike Play, None is not filtered here and is passed on by name.
-            return soundManager.PlaySound3D(szSoundName[(int) index], emitter);
+            return soundManager.PlaySound3D(soundNames[(int) index], emitter);
         }
 
         public static bool IsPlaying(Cue cue)

@@ -94,7 +94,7 @@ namespace Moongate.system.pathfinder
                 return false;
             Array.Clear(nodes, 0, nodes.Length);
             uint first = (uint)(start.X * size + start.Y), goal = (uint)(end.X * size + end.Y);
-            nodes[first] = new PathGridNode { Parrent = first, Pos = first, PosX = start.X, PosY = start.Y, OpenOrClosed = Opened };
+            nodes[first] = new PathGridNode { Parent = first, Pos = first, PosX = start.X, PosY = start.Y, OpenOrClosed = Opened };
             var open = new List<uint> { first };
             while (open.Count > 0)
             {
@@ -126,7 +126,7 @@ namespace Moongate.system.pathfinder
                         if (nodes[p].OpenOrClosed != Opened)
                             open.Add(p);
                         int hx = Math.Abs(end.X - x), hy = Math.Abs(end.Y - y);
-                        nodes[p] = new PathGridNode { Parrent = n.Pos, Pos = p, PosX = x, PosY = y, Gone = gone,
+                        nodes[p] = new PathGridNode { Parent = n.Pos, Pos = p, PosX = x, PosY = y, Gone = gone,
                             F = gone + 10 * Math.Max(hx, hy) + 4 * Math.Min(hx, hy), OpenOrClosed = Opened };
                     }
             }
@@ -136,8 +136,8 @@ namespace Moongate.system.pathfinder
         void MakeCurves(uint first, uint goal, Vector2 startPos, Vector2 endPos, Curve curveX, Curve curveY)
         {
             var path = new List<PathReturnNode>();
-            for (uint p = goal; p != first; p = nodes[p].Parrent)
-                path.Insert(0, new PathReturnNode { Pos = p, PosX = nodes[p].PosX, PosY = nodes[p].PosY, Parrent = nodes[p].Parrent });
+            for (uint p = goal; p != first; p = nodes[p].Parent)
+                path.Insert(0, new PathReturnNode { Pos = p, PosX = nodes[p].PosX, PosY = nodes[p].PosY, Parent = nodes[p].Parent });
             // The start and end cells hold startPos and endPos, so their centres are left out.
             var points = new List<Vector2> { startPos };
             for (int i = 0; i < path.Count - 1; i++)

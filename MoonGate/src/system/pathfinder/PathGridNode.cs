@@ -4,10 +4,10 @@ namespace MoonGate.system.pathfinder
 {public struct PathGridNode
     {       
         /// <summary>
-        /// Parrent is the Pos of the node this one was reached from; following these links back
+        /// Parent is the Pos of the node this one was reached from; following these links back
         /// gives the path.
         /// </summary>
-        public uint Parrent;
+        public uint Parent;
         public uint Pos;
         public int PosX;
         public int PosY;

@@ -12,7 +12,7 @@ namespace MoonGate.system.pathfinder
         public int PosX;
         public int PosY;
 
-        public uint Parrent;        
+        public uint Parent;        
     }
 
 }

@@ -52,14 +52,14 @@ namespace MoonGate.system.resources
             if (!textures.ContainsKey(fileName))
             {
                 // The pixel array is row-major: index i + j * width is column i of row j.
-                Color[] d = new Color[width * height];
+                Color[] pixels = new Color[width * height];
                 for (int i = 0; i < width; i++)
                     for (int j = 0; j < height; j++)
-                        d[i + j * width] = color;
+                        pixels[i + j * width] = color;
 
                 // Passing 0 as the level count requests a full mip chain.
                 Texture2D tex = new Texture2D(graphics.GraphicsDevice, width, height, 0, TextureUsage.None, SurfaceFormat.Color);
-                tex.SetData<Color>(d);
+                tex.SetData<Color>(pixels);
                 textures.Add(fileName, tex);
 
             }
@@ -115,16 +115,14 @@ namespace MoonGate.system.resources
         /// </summary>
         public static void Dispose()
         {
-            var it = textures.GetEnumerator();
-            var it2 = effects.GetEnumerator();
-            var it3 = fonts.GetEnumerator();
-            var it4 = models.GetEnumerator();
+            var textureEntries = textures.GetEnumerator();
+            var effectEntries = effects.GetEnumerator();
             // Each texture and effect is disposed before its dictionary is cleared.
-            while (it.MoveNext())
-                it.Current.Value.Dispose();
+            while (textureEntries.MoveNext())
+                textureEntries.Current.Value.Dispose();
             textures.Clear();
-            while (it2.MoveNext())
-                it2.Current.Value.Dispose();
+            while (effectEntries.MoveNext())
+                effectEntries.Current.Value.Dispose();
             effects.Clear();
             models.Clear();
             fonts.Clear();

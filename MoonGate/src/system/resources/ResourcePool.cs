@@ -17,18 +17,18 @@ namespace MoonGate.system.resources
         /// REMOVE and ATTACK take (from, to), DAMAGE (from, to, amount), MOVE (unit id,
         /// MovingType, destination, clear, clearTarget). Build commands are made directly.
         /// </summary>
-        public Command GetComm(CommandType type, params object[] a)
+        public Command GetComm(CommandType type, params object[] args)
         {
             switch (type)
             {
                 case CommandType.REMOVE:
-                    return new RemoveCommand((int)a[0], (int)a[1]);
+                    return new RemoveCommand((int)args[0], (int)args[1]);
                 case CommandType.ATTACK:
-                    return new AttackCommand((int)a[0], (int)a[1]);
+                    return new AttackCommand((int)args[0], (int)args[1]);
                 case CommandType.DAMAGE:
-                    return new DamageCommand((int)a[0], (int)a[1], (int)a[2]);
+                    return new DamageCommand((int)args[0], (int)args[1], (int)args[2]);
                 case CommandType.MOVE:
-                    return new MoveCommand((int)a[0], (MovingType)a[1], (Vector2)a[2], (bool)a[3], (bool)a[4]);
+                    return new MoveCommand((int)args[0], (MovingType)args[1], (Vector2)args[2], (bool)args[3], (bool)args[4]);
             }
             return null;
         }
